@@ -11,6 +11,9 @@
 set -u
 root=$(cd "$(dirname "$0")/.." && pwd)
 [ $# -gt 0 ] || { echo "usage: stubs/run.sh CMD..." >&2; exit 2; }
+# One harness at a time on this machine: the ports /dev/ttyUSBn are global.
+exec 9>/tmp/figspec-harness.lock
+flock 9
 run=$(mktemp -d /tmp/figspec-run.XXXXXX)
 pids=()
 devices=(ttyUSB0 ttyUSB1)
