@@ -9,10 +9,11 @@ namespace WebAPI
         public static bool IsDebug = false;
 
         /// <summary>
-        /// IsDebug picks the test host over the production host; both URLs end in a slash so
-        /// relative paths can be appended directly.
+        /// The environment variable FIGSPEC_API_URL points it at another server; otherwise IsDebug
+        /// picks the test host over the production host. All URLs end in a slash so relative
+        /// paths can be appended directly.
         /// </summary>
-        internal static string ServerUrl => IsDebug ? "https://test.colormeter.syvitro.com/" : "https://colormeter.syvitro.com/";
+        internal static string ServerUrl => System.Environment.GetEnvironmentVariable("FIGSPEC_API_URL") ?? (IsDebug ? "https://test.colormeter.syvitro.com/" : "https://colormeter.syvitro.com/");
 
         internal static string UserToken { get; set; }
 

@@ -12,6 +12,9 @@ namespace WebAPI
     /// </summary>
     public class HttpCommon
     {
+        // GB2312 (HttpPost) comes from the code-page provider, registered once here.
+        static HttpCommon() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
         /// <summary>
         /// HTTP GET
         /// </summary>
@@ -77,9 +80,8 @@ namespace WebAPI
                 client.Headers.Add("X-Device", device_Code.ToString());
 
             if (asyncCompleted != null)
-                client.DownloadFileCompleted += asyncCompleted;
-            // This starts a string download, and asyncCompleted is attached to
-            // DownloadFileCompleted.
+                client.DownloadStringCompleted += (s, e) => asyncCompleted(s, e);
+            // This starts a string download; asyncCompleted gets its DownloadStringCompletedEventArgs.
             client.DownloadStringAsync(new Uri(url + "?" + parameters));
         }
         /// <summary>

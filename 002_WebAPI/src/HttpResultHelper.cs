@@ -251,8 +251,7 @@ namespace WebAPI
         public static string Put(string url, string parameters)
         {
             url = GlobalApi.ServerUrl + "api/" + url;
-            // No platform is passed here, while all the other verbs send GlobalApi.Platform.
-            var result = HttpTool.Put(url, parameters, MultiLanguage.GetStrLanguage(), GlobalApi.UserToken, GlobalApi.Origin);
+            var result = HttpTool.Put(url, parameters, GlobalApi.Platform, MultiLanguage.GetStrLanguage(), GlobalApi.UserToken, GlobalApi.Origin);
             var obj = JObject.Parse(result);
             result = HttpResultHelper.ResultHandle(obj);
             return result;

@@ -210,11 +210,8 @@ namespace WebAPI
         {
             // As with login, user is an empty User, not null, when the request fails.
             user = new User();
-            // The raw response is parsed again and passed through ResultHandle, which yields the
-            // error string. An empty string means success.
+            // Get has already passed the reply through ResultHandle: an empty result means success.
             string result = HttpResultHelper.Get("profile", (List<string>)null, out string data);
-            JObject json = JObject.Parse(result);
-            result = HttpResultHelper.ResultHandle(json);
 
             if (string.IsNullOrEmpty(result))
             {
