@@ -10,6 +10,8 @@ namespace Examples
             string name = args.Length > 0 ? args[0] : "";
             switch (name)
             {
+                case "webapi":
+                    return WebApiExample.Run();
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- webapi|pantilt|preview|cameralink");
                     return 2;

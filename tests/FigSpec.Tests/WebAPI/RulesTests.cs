@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Globalization;
+using Newtonsoft.Json.Linq;
+using WebAPI;
+using Xunit;
+
+namespace FigSpec.Tests.WebAPI
+{
+    /// <summary>The rules the WebAPI jobs rest on: reply handling, HTTP error buckets, queries.</summary>
+    [Collection("WebAPI")]
+    public class RulesTests
+    {
+        [Fact]
+        public void ResultHandle_turns_each_kind_of_error_code_into_its_text()
+        {
+            ApiCallback.InterfaceExpirationCallback = null;
+            Assert.Null(HttpResultHelper.ResultHandle(JObject.Parse("{error_code: 0, data: {a: 1}}")));
+            Assert.Equal("7001", HttpResultHelper.ResultHandle(JObject.Parse("{error_code: 7001}")));
+            Assert.Equal(MultiLanguage.ToMultiLanguage(504), HttpResultHelper.ResultHandle(JObject.Parse("{'error_code' : 'null'}")));
+            Assert.Equal("ab.c.", HttpResultHelper.ResultHandle(JObject.Parse("{error_code: 'validation', message: 'm', data: {x: ['a', 'b.'], y: ['c.']}}")));
+            Assert.Equal("m", HttpResultHelper.ResultHandle(JObject.Parse("{error_code: 'validation', message: 'm'}")));
+
+            string expired = MultiLanguage.ToMultiLanguage(1002), told = null;
+            Assert.Equal(expired, HttpResultHelper.ResultHandle(JObject.Parse("{error_code: 1002}")));
+            ApiCallback.InterfaceExpirationCallback = text => told = text;
+            try
+            {
+                Assert.Equal(expired, HttpResultHelper.ResultHandle(JObject.Parse("{error_code: 1002}")));
+                Assert.Equal(expired, told);
+            }
+            finally
+            {
+                ApiCallback.InterfaceExpirationCallback = null;
+            }
+        }
+
+        [Fact]
+        public void Http_errors_are_bucketed_into_300_400_429_and_500()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            // Answers every request with the status its path names.
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    try
+                    {
+                        var context = listener.GetContext();
+                        context.Response.StatusCode = int.Parse(context.Request.Url.AbsolutePath.Trim('/'));
+                        context.Response.Close();
+                    }
+                    catch (Exception) { }
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                string Code(string reply) => (string)JObject.Parse(reply)["error_code"];
+                Assert.Equal("300", Code(HttpTool.Get(url + "302", "", "6")));
+                Assert.Equal("400", Code(HttpTool.Put(url + "404", "{}", "6")));
+                Assert.Equal("429", Code(HttpTool.Post(url + "429", "{}", "6")));
+                Assert.Equal("500", Code(HttpTool.Delete(url + "503", "{}", "6")));
+                Assert.Equal("300", Code(HttpCommon.HttpPost(url + "307", "{}")));
+                Assert.Equal("500", Code(HttpCommon.HttpPost(url + "500", "{}")));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void BulidQuery_joins_the_filters_and_always_orders()
+        {
+            HttpResultHelper.BulidQuery(out string where, null);
+            Assert.Equal("_order_by=created_at:desc@id:desc", where);
+            var filters = new List<string> { "a=1", "b=2" };
+            HttpResultHelper.BulidQuery(out where, filters, "id:asc");
+            Assert.Equal("a=1&b=2&_order_by=id:asc", where);
+            Assert.Equal(2, filters.Count);
+        }
+    }
+}
