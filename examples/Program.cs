@@ -12,6 +12,8 @@ namespace Examples
             {
                 case "preview":
                     return PreviewExample.Run();
+                case "webapi":
+                    return WebApiExample.Run();
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- webapi|pantilt|preview|cameralink");
                     return 2;
