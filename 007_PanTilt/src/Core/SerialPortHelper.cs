@@ -1,4 +1,5 @@
 using PanTilt.Cmds;
+using PanTilt.Entities;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -5,6 +5,8 @@ namespace PanTilt.Entities
     /// </summary>
     public class Result<T>
     {
+        public Result(bool success) : this(success, default(T)) { }
+
         public Result(bool success, T value)
         {
             Success = success;
