@@ -10,6 +10,8 @@ namespace Examples
             string name = args.Length > 0 ? args[0] : "";
             switch (name)
             {
+                case "pantilt":
+                    return PanTiltExample.Run();
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- webapi|pantilt|preview|cameralink");
                     return 2;
