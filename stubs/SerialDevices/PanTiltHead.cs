@@ -44,9 +44,16 @@ namespace SerialDevices
                 if (frame.Count < 7) continue;
                 byte[] f = frame.ToArray();
                 frame.Clear();
+                if (f[6] != (byte)(f[1] + f[2] + f[3] + f[4] + f[5]))
+                {
+                    // not a frame (e.g. another device's protocol): resynchronise on the next FF
+                    int next = Array.IndexOf(f, (byte)0xFF, 1);
+                    if (next > 0) frame.AddRange(f[next..]);
+                    continue;
+                }
                 lock (gate)
                 {
-                    if (DateTime.Now < silentUntil || f[1] != address || f[6] != (byte)(f[1] + f[2] + f[3] + f[4] + f[5])) continue;
+                    if (DateTime.Now < silentUntil || f[1] != address) continue;
                     byte[] reply = Handle(f);
                     if (reply != null) port.Write(reply, 0, 7);
                 }

@@ -14,14 +14,11 @@ using Xunit;
 
 namespace FigSpec.Tests.PanTilt
 {
-    [CollectionDefinition("PanTiltSerial")]
-    public class PanTiltSerialCollection : ICollectionFixture<PanTiltSession> { }
-
     /// <summary>
     /// One session with the head of the harness (stubs/run.sh, /dev/ttyUSB0): a saved settings file,
     /// Init, a scan of the ports, RefreshPanTilt(0) and Connect, as the program does them.
     /// </summary>
-    public class PanTiltSession
+    public class PanTiltSession : IDisposable
     {
         public PanTiltManager M => PanTiltManager.Instance;
         public readonly byte Address = byte.Parse(Environment.GetEnvironmentVariable("FIGSPEC_HEAD_ADDRESS") ?? "1");
@@ -47,6 +44,8 @@ namespace FigSpec.Tests.PanTilt
             M.SetSpeed(9);
             M.Connect().Wait();
         }
+
+        public void Dispose() => M.Close();
 
         public void Ready()
         {
@@ -74,8 +73,9 @@ namespace FigSpec.Tests.PanTilt
         }
     }
 
-    [Collection("PanTiltSerial")]
-    public class PanTiltHeadTests
+    /// <summary>Every test class on the harness's serial ports joins the collection "SerialPorts".</summary>
+    [Collection("SerialPorts")]
+    public class PanTiltHeadTests : IClassFixture<PanTiltSession>
     {
         private readonly PanTiltSession s;
         private PanTiltManager M => s.M;
