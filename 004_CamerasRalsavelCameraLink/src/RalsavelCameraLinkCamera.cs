@@ -11,7 +11,7 @@ namespace Cameras.RalsavelCameraLink
     /// <summary>
     /// 相机操作类
     /// </summary>
-    public class RalsavelCameraLinkCamera : Camera
+    public partial class RalsavelCameraLinkCamera : Camera
     {
         /// <summary>
         /// Lazily resolves the configuration file: the first *.ccf file in the application base

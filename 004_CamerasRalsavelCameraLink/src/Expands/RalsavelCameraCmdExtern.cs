@@ -1,4 +1,4 @@
-using Cameras.Tools;
+using PanTilt.Utils;
 using System;
 using System.Text;
 using System.Threading;
@@ -95,8 +95,8 @@ namespace Cameras.RalsavelCameraLink.Expands
             byte[] array = new byte[16];
             byte[] array2 = new byte[16];
             bool result = RalsavelCameraCmd.CamL_GetFpgaVersion(camera, array, array2);
-            fpgaVer = BytesHandler.Bytes2String(array);
-            fpgaDate = BytesHandler.Bytes2String(array2);
+            fpgaVer = CmdHelper.Bytes2String(array);
+            fpgaDate = CmdHelper.Bytes2String(array2);
             return result;
         }
 
@@ -114,7 +114,7 @@ namespace Cameras.RalsavelCameraLink.Expands
             // 64-byte buffer. The native call must not write more than this.
             byte[] array = new byte[64];
             RalsavelCameraCmd.CamL_GetSN(camera, array);
-            return BytesHandler.Bytes2String(array);
+            return CmdHelper.Bytes2String(array);
         }
 
         public void SetAutoExposure(bool enable)

@@ -330,9 +330,8 @@ namespace Cameras.RalsavelCameraLink.Expands
                 for (int z = 0; z < pBands.Length; z++)
                 {
                     int b = pBands[z];
-                    // Steps by b * bands ushorts; this matches the row length only when bands
-                    // equals samples, since a band row holds samples values.
-                    ushort* pUsh = pVal + (b * bands);
+                    // Steps by b band rows of samples ushorts each.
+                    ushort* pUsh = pVal + (b * samples);
 
                     ans[z] = *pUsh;
                 }
@@ -351,9 +350,8 @@ namespace Cameras.RalsavelCameraLink.Expands
                 for (int z = 0; z < bands; z++)
                 {
                     ans[z] = *pVal;
-                    // Moves to the same sample in the next band row, again using bands as the row
-                    // stride; reads bands values in total.
-                    pVal += bands;
+                    // Moves to the same sample in the next band row; reads bands values in total.
+                    pVal += samples;
                 }
             }
 

@@ -14,7 +14,7 @@ namespace Cameras.Zenlano
     /// Adapts the camera SDK wrapper to the generic Camera base class. Frames are read on a
     /// dedicated background thread that runs while grabbing is active.
     /// </summary>
-    public class ZenlanoCamera : Camera
+    public partial class ZenlanoCamera : Camera
     {
         private readonly FigSpecInf inf;
         private readonly ZenlanoCameraInfo cameraInfo;
@@ -216,13 +216,13 @@ namespace Cameras.Zenlano
             var state = camera.GetFps(out float value);
             if (!state) throw new Exception(ResultErrorMessage(EnumResultErrorCode.GetParamFailed));
 
-            state = camera.GetFpsRange(out float min, out float max);
+            state = camera.GetFpsRange(out float max, out float min);
             if (!state) throw new Exception(ResultErrorMessage(EnumResultErrorCode.GetParamFailed));
 
             // The device value is clamped into its reported range. For example, 500 with a range
             // of 1 to 300 is returned as 300.
             value = Math.Min(Math.Max(value, min), max);
-            return new AcquisitionFrameRate(min, max, value);
+            return new AcquisitionFrameRate(max, min, value);
         }
 
         public override ExposureMode GetExposureMode()
@@ -244,11 +244,11 @@ namespace Cameras.Zenlano
             var state = camera.GetExposureTime(out float value);
             if (!state) throw new Exception(ResultErrorMessage(EnumResultErrorCode.GetParamFailed));
 
-            state = camera.GetExposureTimeRange(out float min, out float max);
+            state = camera.GetExposureTimeRange(out float max, out float min);
             if (!state) throw new Exception(ResultErrorMessage(EnumResultErrorCode.GetParamFailed));
 
             value = Math.Min(Math.Max(value, min), max);
-            return new ExposureTime(min, max, value);
+            return new ExposureTime(max, min, value);
         }
 
         public override Gain GetGain()
