@@ -12,6 +12,8 @@ namespace Examples
             {
                 case "pantilt":
                     return PanTiltExample.Run();
+                case "cameralink":
+                    return CameraLinkExample.Run();
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- webapi|pantilt|preview|cameralink");
                     return 2;

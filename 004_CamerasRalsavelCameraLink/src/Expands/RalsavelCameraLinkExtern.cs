@@ -305,9 +305,10 @@ namespace Cameras.RalsavelCameraLink.Expands
                     byte g = (byte)Math.Min(vals[1] / thresholds[1] * 255, 255);
                     byte b = (byte)Math.Min(vals[2] / thresholds[2] * 255, 255);
 
-                    nData[pixel] = r;
+                    // Format24bppRgb keeps each pixel as blue, green, red.
+                    nData[pixel] = b;
                     nData[pixel + 1] = g;
-                    nData[pixel + 2] = b;
+                    nData[pixel + 2] = r;
                 }
             });
 
