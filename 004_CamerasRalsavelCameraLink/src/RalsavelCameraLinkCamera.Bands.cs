@@ -1,5 +1,4 @@
 using Cameras.Parms;
-using System;
 
 namespace Cameras.RalsavelCameraLink
 {
