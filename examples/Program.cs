@@ -16,6 +16,8 @@ namespace Examples
                     return WebApiExample.Run();
                 case "pantilt":
                     return PanTiltExample.Run();
+                case "cameralink":
+                    return CameraLinkExample.Run();
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- webapi|pantilt|preview|cameralink");
                     return 2;
