@@ -8,9 +8,9 @@ namespace PanTilt.Logs
     public class ConfigManager
     {
         /// <summary>
-        /// Beside the program's files, whatever the current working directory is.
+        /// This is a relative path, so the file is resolved against the current working directory.
         /// </summary>
-        private static readonly string ConfigFilePath = Path.Combine(AppContext.BaseDirectory, "PanTiltSettings.json");
+        private static readonly string ConfigFilePath = "PanTiltSettings.json";
 
         /// <summary>
         /// Any I/O or serialization error is reduced to false.
