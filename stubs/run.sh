@@ -6,7 +6,7 @@
 #   FIGSPEC_API_URL      the web API server (read by WebAPI's GlobalApi.ServerUrl)
 #   FIGSPEC_OUTBOX       folder where the server writes the verification codes it "sends"
 #   FIGSPEC_HEAD_ADDRESS the pan-tilt head's address (on /dev/ttyUSB0)
-#   FIGSPEC_SENSOR_SN    serial number of the VNIR sensor (Zenlano SDK stand-in and FS2X board, on /dev/ttyUSB1)
+#   FIGSPEC_SENSOR_SN    serial number (hex) of the VNIR sensor (Zenlano SDK stand-in and FS2X board, on /dev/ttyUSB1)
 #   FIGSPEC_BOARD_CLICK  a file: write anything into it and the FS2X board stand-in sends a click
 set -u
 root=$(cd "$(dirname "$0")/.." && pwd)
@@ -26,7 +26,7 @@ stop() {
 trap stop EXIT
 
 export FIGSPEC_OUTBOX=$run/outbox FIGSPEC_BOARD_CLICK=$run/click
-export FIGSPEC_HEAD_ADDRESS=${FIGSPEC_HEAD_ADDRESS:-1} FIGSPEC_SENSOR_SN=${FIGSPEC_SENSOR_SN:-ZL2024VN0001}
+export FIGSPEC_HEAD_ADDRESS=${FIGSPEC_HEAD_ADDRESS:-1} FIGSPEC_SENSOR_SN=${FIGSPEC_SENSOR_SN:-2024A001}
 mkdir -p "$FIGSPEC_OUTBOX"
 
 if [ -f "$root/stubs/WebApiServer/WebApiServer.csproj" ]; then

@@ -1,4 +1,5 @@
 using Cameras.Enumerates;
+using PanTilt.Utils;
 using Singlechips;
 using System;
 using System.Collections.Generic;

@@ -22,7 +22,7 @@ namespace SerialDevices
     {
         private readonly SerialPort port;
         private readonly object gate = new object();
-        private readonly string sensorSN = Environment.GetEnvironmentVariable("FIGSPEC_SENSOR_SN") ?? "ZL2024VN0001";
+        private readonly string sensorSN = Environment.GetEnvironmentVariable("FIGSPEC_SENSOR_SN") ?? "2024A001";
         private readonly string clickFile = Environment.GetEnvironmentVariable("FIGSPEC_BOARD_CLICK");
         private byte connectionType = 1, motorMode = 0, aperture = 5;   // Computer, Ionly
         private short focus = 500;
@@ -68,7 +68,7 @@ namespace SerialDevices
             {
                 case 0x01: return Identity();
                 case 0x02: return WaveLength();
-                case 0x03: return BitConverter.GetBytes(400).Concat(BitConverter.GetBytes(2f)).ToArray();   // 400 steps/s, 2 mm pitch
+                case 0x03: return BitConverter.GetBytes(100).Concat(BitConverter.GetBytes(2f)).ToArray();   // 100 steps/s, 2 mm pitch
                 case 0x04: return new[] { connectionType };
                 case 0x05: return new[] { motorMode };
                 case 0x06: return BitConverter.GetBytes(laserDistance);
@@ -137,20 +137,20 @@ namespace SerialDevices
                 .Concat(Text("PCB20240001", 16)).Concat(Text("1.2.0", 8)).Concat(Text("2.0", 8)).ToArray();
         }
 
-        /// <summary>VNIR sensor, λ = A + B·p over 300 bands, three calibration points.</summary>
+        /// <summary>VNIR sensor, λ = E + D·row (A·row⁴ + … + E) over 224 bands from sensor row 16, three calibration points.</summary>
         private byte[] WaveLength()
         {
-            var b = new List<byte> { 2 };   // sensor type code: VNIR
+            var b = new List<byte> { 1 };   // sensor type code: VNIR
             b.AddRange(Text(sensorSN, 16));
-            foreach (float v in new[] { 5.86f, 400f, 2f, 0f, 0f, 0f }) b.AddRange(BitConverter.GetBytes(v));   // pixel size, A..E
-            b.AddRange(BitConverter.GetBytes((ushort)300));
+            foreach (float v in new[] { 5.86f, 0f, 0f, 0f, 2.7f, 400f }) b.AddRange(BitConverter.GetBytes(v));   // pixel size μm, A..E
+            b.AddRange(BitConverter.GetBytes((ushort)224));
             b.Add(1);
-            b.AddRange(BitConverter.GetBytes((ushort)0));
-            b.AddRange(BitConverter.GetBytes((ushort)300));
+            b.AddRange(BitConverter.GetBytes((ushort)16));
+            b.AddRange(BitConverter.GetBytes((ushort)224));
             b.AddRange(new byte[] { 0, 0, 3 });
             float[] wavelengths = { 500, 700, 900 };
             b.AddRange(wavelengths.Concat(new float[13]).SelectMany(BitConverter.GetBytes));
-            b.AddRange(wavelengths.Select(w => (w - 400) / 2).Concat(new float[13]).SelectMany(BitConverter.GetBytes));
+            b.AddRange(wavelengths.Select(w => (w - 400) / 2.7f).Concat(new float[13]).SelectMany(BitConverter.GetBytes));
             return b.ToArray();
         }
 
