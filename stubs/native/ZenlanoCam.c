@@ -149,7 +149,7 @@ static double spectrum[HEIGHT], scene[WIDTH];
 static double light(unsigned r, unsigned c)
 {
     noise = noise * 1103515245 + 12345;
-    return spectrum[r] * scene[c] * (1 + ((noise >> 16) % 100 - 50) * 1e-4);
+    return spectrum[r] * scene[c] * (1 + ((int)((noise >> 16) % 100) - 50) * 1e-4);
 }
 
 void *ZenlanoCam_GetFrameData(void)

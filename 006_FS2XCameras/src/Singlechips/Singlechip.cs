@@ -67,7 +67,7 @@ namespace Singlechips
             Close();
             Info = null;
             serialPort = new SerialPortHelper(null) { PassiveCmd = OnPassiveCmd };
-            if (!await serialPort.Open(portName, BaudRate))
+            if (!await serialPort.Open(portName, BaudRate, 3000))
             {
                 return false;
             }

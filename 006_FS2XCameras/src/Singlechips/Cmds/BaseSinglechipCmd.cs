@@ -39,8 +39,7 @@ namespace Singlechips.Cmds
         internal override int ReceivePackageCount => 1;
         internal override int ReceiveLength => ReplyDataLength + 4;
         internal override int SendLength => Data.Length + 4;
-        internal override int Timeout => 500;
-        internal override int RepeatCount { get; set; } = 2;
+        internal override int Timeout => 1000;
 
         /// <summary>
         /// 构造一帧
