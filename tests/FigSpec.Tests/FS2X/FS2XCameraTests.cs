@@ -12,11 +12,11 @@ using Xunit;
 namespace FigSpec.Tests.FS2X
 {
     /// <summary>
-    /// Runs alone, after the parallel collections: it uses both serial ports (as PanTiltSerial does)
-    /// and the Zenlano SDK stand-in's global state (as Cameras does).
+    /// The tests on the harness's serial ports. They run alone, after the parallel collections: the
+    /// FS2X tests also use the Zenlano SDK stand-in's global state (as the collection "Cameras" does).
     /// </summary>
-    [CollectionDefinition("FS2XSerial", DisableParallelization = true)]
-    public class FS2XSerialCollection
+    [CollectionDefinition("SerialPorts", DisableParallelization = true)]
+    public class SerialPortsCollection
     {
     }
 
@@ -24,7 +24,7 @@ namespace FigSpec.Tests.FS2X
     /// The FS2X instrument on the harness: the board stand-in on /dev/ttyUSB1, the pan-tilt head on
     /// /dev/ttyUSB0, the Zenlano SDK stand-in as its camera.
     /// </summary>
-    [Collection("FS2XSerial")]
+    [Collection("SerialPorts")]
     public class FS2XCameraTests
     {
         static FS2XCameraInfo info;
