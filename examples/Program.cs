@@ -16,8 +16,6 @@ namespace Examples
                     return WebApiExample.Run();
                 case "pantilt":
                     return PanTiltExample.Run();
-                case "preview":
-                    return PreviewExample.Run();
                 case "cameralink":
                     return CameraLinkExample.Run();
                 default:

@@ -66,8 +66,7 @@ namespace AForge.Video.DirectShow
 
         int exposure = ExposureDefault;
         CameraControlFlags exposureFlags = CameraControlFlags.Auto;
-        Thread thread;
-        volatile bool stopping;
+        volatile bool stopping, running;
 
         public event EventHandler<NewFrameEventArgs> NewFrame;
         public event EventHandler<ReasonToFinishPlaying> PlayingFinished;
@@ -86,16 +85,16 @@ namespace AForge.Video.DirectShow
         /// <summary>Read by Start: a change while running applies from the next Start.</summary>
         public VideoCapabilities VideoResolution { get; set; }
 
-        public bool IsRunning => thread != null && thread.IsAlive;
+        public bool IsRunning => running;
 
         public void Start()
         {
             if (IsRunning)
                 return;
             stopping = false;
+            running = true;
             Size size = (VideoResolution ?? VideoCapabilities[0]).FrameSize;
-            thread = new Thread(() => Capture(size)) { IsBackground = true, Name = "VideoCaptureDevice" };
-            thread.Start();
+            new Thread(() => Capture(size)) { IsBackground = true, Name = "VideoCaptureDevice" }.Start();
         }
 
         /// <summary>Returns at once; the capture thread ends and raises PlayingFinished.</summary>
@@ -141,6 +140,7 @@ namespace AForge.Video.DirectShow
                     Thread.Sleep(33);
                 }
             }
+            running = false;
             PlayingFinished?.Invoke(this, ReasonToFinishPlaying.StoppedByUser);
         }
 
