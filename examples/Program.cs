@@ -14,6 +14,8 @@ namespace Examples
                     return PanTiltExample.Run();
                 case "preview":
                     return PreviewExample.Run();
+                case "webapi":
+                    return WebApiExample.Run();
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- webapi|pantilt|preview|cameralink");
                     return 2;
