@@ -16,6 +16,8 @@ namespace Examples
                     return PreviewExample.Run();
                 case "webapi":
                     return WebApiExample.Run();
+                case "cameralink":
+                    return CameraLinkExample.Run();
                 default:
                     Console.Error.WriteLine("usage: dotnet run --project examples -- webapi|pantilt|preview|cameralink");
                     return 2;
