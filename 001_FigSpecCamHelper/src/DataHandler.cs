@@ -1,0 +1,9 @@
+namespace FigSpecCamHelper
+{
+    /// <summary>
+    /// 采集数据处理
+    /// </summary>
+    public class DataHandler
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace FigSpecCamHelper
+{
+    /// <summary>
+    /// 镜头控制
+    /// </summary>
+    public class LensHelper
+    {
+    }
+}
