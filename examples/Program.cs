@@ -10,12 +10,12 @@ namespace Examples
             string name = args.Length > 0 ? args[0] : "";
             switch (name)
             {
-                case "pantilt":
-                    return PanTiltExample.Run();
                 case "preview":
                     return PreviewExample.Run();
                 case "webapi":
                     return WebApiExample.Run();
+                case "pantilt":
+                    return PanTiltExample.Run();
                 case "cameralink":
                     return CameraLinkExample.Run();
                 default:
