@@ -17,7 +17,7 @@ namespace FigSpec.Tests.FigSpecCamHelper
     /// CameraService on the harness's FS2X instrument (board stand-in on /dev/ttyUSB1, Zenlano SDK
     /// stand-in as its camera), joined as FigSpecCam/Program.cs joins it.
     /// </summary>
-    [Collection("FS2XSerial")]
+    [Collection("SerialPorts")]
     public class CameraServiceTests
     {
         static FS2XCameraInfo info;
