@@ -1,9 +1,12 @@
 // Stand-in of the frame grabber SDK (namespace DALSA.SaperaLT.SapClassBasic) with only the members the
 // CameraLink driver (004, RalsavelCameraLinkExtern) calls. One server "Grabber_1" with one acquisition
-// resource "CameraLink Full Mono #1". The acquisition reads its frame size, bit depth and frame rate from the
-// .ccf file (an INI file, section [Acquisition]); the buffer holds 2 bytes per pixel; while grabbing, the
-// transfer fills the buffer with a frame of the camera's light (a spectrum along the rows, a moving
-// pattern along the samples) at the frame rate, raises XferNotify at end of frame and measures its live rate.
+// resource "CameraLink Full Mono #1". The acquisition reads its buffer size and bit depth from the .ccf file
+// (an INI file, section [Acquisition]); the buffer holds 2 bytes per pixel. While grabbing, the transfer
+// fills the buffer with a frame of the camera as it is set (its registers read through CameraLinkCmd.dll,
+// stubs/native/CameraLinkCmd.c): the ROI's rows and samples from the top left of the buffer, a spectrum
+// along the sensor rows times a pattern moving along the samples, the level following exposure and gain;
+// one frame per period of the camera's frame rate. It raises XferNotify at end of frame and measures its
+// live rate.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -13,6 +16,18 @@ using System.Threading;
 
 namespace DALSA.SaperaLT.SapClassBasic
 {
+    /// <summary>The CameraLink camera's registers, through its serial command library (one camera on any port).</summary>
+    internal static class CameraLinkCmd
+    {
+        [DllImport("CameraLinkCmd.dll")] private static extern IntPtr CamL_Init(int portNum, int baudRate);
+        [DllImport("CameraLinkCmd.dll")] internal static extern void CamL_GetRoi(IntPtr h, out int x, out int y, out int width, out int height);
+        [DllImport("CameraLinkCmd.dll")] internal static extern int CamL_GetExpoTime(IntPtr h);
+        [DllImport("CameraLinkCmd.dll")] internal static extern int CamL_GetCG(IntPtr h);
+        [DllImport("CameraLinkCmd.dll")] internal static extern int CamL_GetFrameRate(IntPtr h);
+
+        internal static readonly IntPtr Camera = CamL_Init(0, 115200);
+    }
+
     public static class SapManager
     {
         public enum ResourceType { Acq, AcqDevice }
@@ -68,7 +83,6 @@ namespace DALSA.SaperaLT.SapClassBasic
         internal int Width { get; private set; }
         internal int Height { get; private set; }
         internal int PixelDepth { get; private set; }
-        internal float FrameRate { get; private set; }
 
         /// <summary>Reads the configuration file; fails when it is missing or the resource is taken.</summary>
         public bool Create()
@@ -90,7 +104,6 @@ namespace DALSA.SaperaLT.SapClassBasic
             Width = Read("Width", 640);
             Height = Read("Height", 512);
             PixelDepth = Read("PixelDepth", 12);
-            FrameRate = Read("FrameRate", 50);
             lock (SapManager.InUse) SapManager.InUse.Add(location.ResourceIndex);
             return Initialized = true;
         }
@@ -160,21 +173,29 @@ namespace DALSA.SaperaLT.SapClassBasic
             return true;
         }
 
-        /// <summary>One frame: a spectrum along the rows times a pattern moving along the samples.</summary>
+        /// <summary>
+        /// One frame of the camera's ROI, placed from the top left of the buffer: a spectrum along the sensor rows
+        /// times a pattern moving along the samples, at 0.8 of full scale at 1000 µs and the lowest gain (raw CG 2),
+        /// proportional to exposure, doubling with each gain step, saturating at full scale.
+        /// </summary>
         internal void Fill(long frame)
         {
+            CameraLinkCmd.CamL_GetRoi(CameraLinkCmd.Camera, out int x0, out int y0, out int width, out int height);
+            width = Math.Min(width, Width);
+            height = Math.Min(height, Height);
             int max = (1 << acquisition.PixelDepth) - 1;
-            double[] cols = new double[Width];
-            for (int c = 0; c < Width; c++)
+            double level = max * 0.8 * CameraLinkCmd.CamL_GetExpoTime(CameraLinkCmd.Camera) / 1000.0 * (1 << (2 - CameraLinkCmd.CamL_GetCG(CameraLinkCmd.Camera)));
+            double[] cols = new double[width];
+            for (int c = 0; c < width; c++)
             {
-                cols[c] = max * 0.8 * (0.75 + 0.25 * Math.Sin((c + frame * 8) * 2 * Math.PI / Width));
+                cols[c] = level * (0.75 + 0.25 * Math.Sin((x0 + c + frame * 8) * 2 * Math.PI / Width));
             }
-            for (int r = 0; r < Height; r++)
+            for (int r = 0; r < height; r++)
             {
-                double spectrum = 0.15 + 0.85 * Math.Exp(-Math.Pow((r - Height * 0.45) / (Height * 0.2), 2));
-                for (int c = 0; c < Width; c++)
+                double spectrum = 0.15 + 0.85 * Math.Exp(-Math.Pow((y0 + r - Height * 0.45) / (Height * 0.2), 2));
+                for (int c = 0; c < width; c++)
                 {
-                    data[r * Width + c] = (ushort)(spectrum * cols[c]);
+                    data[r * Width + c] = (ushort)Math.Min(max, spectrum * cols[c]);
                 }
             }
         }
@@ -229,7 +250,7 @@ namespace DALSA.SaperaLT.SapClassBasic
             return true;
         }
 
-        /// <summary>Starts continuous transfer: one frame every 1/FrameRate s into the buffer.</summary>
+        /// <summary>Starts continuous transfer: one frame per period of the camera's frame rate into the buffer.</summary>
         public bool Grab()
         {
             if (!Initialized || grabbing) return false;
@@ -250,12 +271,13 @@ namespace DALSA.SaperaLT.SapClassBasic
 
         private void Run()
         {
-            double period = 1000.0 / acquisition.FrameRate;
             var clock = Stopwatch.StartNew();
-            double last = 0;
+            double last = 0, due = 0;
             for (long frame = 0; grabbing; frame++)
             {
-                double due = (frame + 1) * period;
+                // a frame rate set while grabbing applies from the next frame; more than a period late restarts the count
+                double period = 1000.0 / CameraLinkCmd.CamL_GetFrameRate(CameraLinkCmd.Camera);
+                due = (clock.Elapsed.TotalMilliseconds - due > period ? clock.Elapsed.TotalMilliseconds : due) + period;
                 while (grabbing && clock.Elapsed.TotalMilliseconds < due)
                 {
                     Thread.Sleep(Math.Max(1, (int)(due - clock.Elapsed.TotalMilliseconds)));

@@ -22,7 +22,8 @@ namespace SerialDevices
     {
         private readonly SerialPort port;
         private readonly object gate = new object();
-        private readonly string sensorSN = Environment.GetEnvironmentVariable("FIGSPEC_SENSOR_SN") ?? "2024A001";
+        // in the form the camera driver shows the SDK's 32-bit number: upper-case hex without leading zeros
+        private readonly string sensorSN = Convert.ToUInt32(Environment.GetEnvironmentVariable("FIGSPEC_SENSOR_SN") ?? "2024A001", 16).ToString("X").TrimStart('0');
         private readonly string clickFile = Environment.GetEnvironmentVariable("FIGSPEC_BOARD_CLICK");
         private byte connectionType = 1, motorMode = 0, aperture = 5;   // Computer, Ionly
         private short focus = 500;

@@ -49,8 +49,9 @@ int ZenlanoCam_DriverStart(void) { if (!opened) return -1; started = 1; next_due
 int ZenlanoCam_DriverStop(void) { if (!opened) return -1; started = 0; return 0; }
 
 int ZenlanoCam_ReturnUSBType(void) { return 3; }
-int ZenlanoCam_ReturnMaxWidth(void) { return WIDTH; }
-int ZenlanoCam_ReturnMaxHeight(void) { return HEIGHT; }
+/* The maximum sizes are in binned pixels: the sensor's size over the current binning. */
+int ZenlanoCam_ReturnMaxWidth(void) { return WIDTH / hbin; }
+int ZenlanoCam_ReturnMaxHeight(void) { return HEIGHT / vbin; }
 int ZenlanoCam_ReturnBitList(void) { return 12; }
 int ZenlanoCam_ReturnBinningList(void) { return binning_list; }
 int ZenlanoCam_ReturnRioList(void) { return SLOTS; }

@@ -15,7 +15,8 @@ namespace FigSpec.Tests.Cameras
     [Collection("Cameras")]
     public class ZenlanoCameraTests
     {
-        internal static readonly string SensorSN = Environment.GetEnvironmentVariable("FIGSPEC_SENSOR_SN") ?? "2024A001";
+        // as the driver shows the SDK's 32-bit number: upper-case hex without leading zeros
+        internal static readonly string SensorSN = Convert.ToUInt32(Environment.GetEnvironmentVariable("FIGSPEC_SENSOR_SN") ?? "2024A001", 16).ToString("X").TrimStart('0');
 
         [DllImport("ZenlanoCam.dll")] private static extern void ZenlanoSim_SetBinningList(int mask);
 

@@ -53,7 +53,7 @@ namespace FigSpec.Tests.FS2X
             var found = FS2XEnumerate.GetCameras().Single();
             Assert.Equal("/dev/ttyUSB1", found.PortName);
             Assert.Equal("FS2X20240001", found.InstrumentSN);
-            Assert.Equal(Environment.GetEnvironmentVariable("FIGSPEC_SENSOR_SN"), found.SensorSN);
+            Assert.Equal(FigSpec.Tests.Cameras.ZenlanoCameraTests.SensorSN, found.SensorSN);
             Assert.Equal(EnumSensorType.VNIR, found.SensorType);
         }
 
