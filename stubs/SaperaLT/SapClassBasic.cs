@@ -181,8 +181,6 @@ namespace DALSA.SaperaLT.SapClassBasic
         internal void Fill(long frame)
         {
             CameraLinkCmd.CamL_GetRoi(CameraLinkCmd.Camera, out int x0, out int y0, out int width, out int height);
-            width = Math.Min(width, Width);
-            height = Math.Min(height, Height);
             int max = (1 << acquisition.PixelDepth) - 1;
             double level = max * 0.8 * CameraLinkCmd.CamL_GetExpoTime(CameraLinkCmd.Camera) / 1000.0 * (1 << (2 - CameraLinkCmd.CamL_GetCG(CameraLinkCmd.Camera)));
             double[] cols = new double[width];
