@@ -64,9 +64,9 @@ namespace WebAPI
                         }
                     }
 
-                    // Falls back to message when data gave nothing. This throws if message is
-                    // absent.
-                    if (string.IsNullOrEmpty(strValue.ToString())) strValue.Append(jObject["message"].ToString());
+                    // Falls back to message when data gave nothing, and to the code itself when
+                    // there is no message either.
+                    if (string.IsNullOrEmpty(strValue.ToString())) strValue.Append(jObject["message"]?.ToString() ?? error_code);
                     return strValue.ToString();
                 }
             }
@@ -389,8 +389,7 @@ namespace WebAPI
                         {
                             var obj = JObject.Parse(e.Result);
                             var result = HttpResultHelper.ResultHandle(obj);
-                            // On success this throws if the reply has no data field.
-                            var val = string.IsNullOrEmpty(result) ? obj["data"].ToString() : null;
+                            var val = string.IsNullOrEmpty(result) ? obj["data"]?.ToString() : null;
                             action?.Invoke(result, val);
                         }
                         else

@@ -406,6 +406,7 @@ namespace FS2XCameras
             EnumPixelFormat pixelFormat = camera.GetPixelFormat().Value;  //像素格式
             ExposureTime exposureTimeLimit = camera.GetExposureTime();  //曝光时间限制
             TriggerMode triggerMode = camera.GetTriggerMode();  //触发模式
+            AcquisitionFrameRate frameRate = camera.GetAcquisitionFrameRate();
 
             // 位数采集最大信号
             double pixelFormatMaxSignal = Math.Pow(2, (int)pixelFormat);
@@ -479,11 +480,13 @@ namespace FS2XCameras
             // by timeout.
             exposureTime = Math.Max(Math.Min(exposureTime, maxExposureTime), exposureTimeLimit.Min);
 
-            // The trigger mode and the exposure read before the run are put back. The computed
-            // value is only returned through exposureTime and is not applied to the camera.
+            // The trigger mode, the exposure and the frame rate read before the run are put back.
+            // The computed value is only returned through exposureTime and is not applied to the
+            // camera.
             camera.StopGrab();
             camera.SetTriggerMode(triggerMode.Value);
             camera.SetExposureTime(exposureTimeLimit.Value);
+            camera.SetAcquisitionFrameRate(frameRate.Value);
             stopwatch.Stop();
 
             // From here on, frames and grab/param events go to subscribers again.

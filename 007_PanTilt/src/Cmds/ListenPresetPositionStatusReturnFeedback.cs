@@ -14,9 +14,6 @@ namespace PanTilt.Cmds
     /// </summary>
     public class ListenPresetPositionStatusReturnFeedback : BaseCmdExtended<PresetPositionStatusReturnFeedbackInfo>
     {
-        /// <summary>
-        /// Built once in Init, so it matches only the address current at that time.
-        /// </summary>
         public ListenPresetPositionStatusReturnFeedback(int Add = -2) : base(Add)
         {
         }

@@ -286,13 +286,14 @@ namespace PanTilt.Core
             StateVerifyTimer.Elapsed += TimerCellback;
             //启动定时器
             StateVerifyTimer.Start();
-            var ListenPresetPositionStatus = new ListenPresetPositionStatusReturnFeedback();//监听：向控制器发送查询命令后，控制器反馈的预置点状态
-            var ListenAngle = new ListenAngleReturnFeedback();//监听：控制器对应开启反馈状态后，控制器周期发送的角度信息
             // Runs on the serial receive thread for bytes that arrive while no reply is awaited.
             // Angle frames are queued for PositionReset; preset-status frames are parsed and
-            // removed from the buffer but their result is discarded.
+            // removed from the buffer but their result is discarded. The listeners are built on
+            // each call, so they match the current head's address.
             serialPort.PassiveCmd = (olock, buf) =>
             {
+                var ListenPresetPositionStatus = new ListenPresetPositionStatusReturnFeedback();//监听：向控制器发送查询命令后，控制器反馈的预置点状态
+                var ListenAngle = new ListenAngleReturnFeedback();//监听：控制器对应开启反馈状态后，控制器周期发送的角度信息
                 if (ListenAngle.CheckAndHandle(olock, buf,out BaseAngleInfo angleInfo))
                 {
                     ConcurrentQueue.Enqueue(angleInfo);
@@ -536,14 +537,14 @@ namespace PanTilt.Core
              {
                  //先开角度反馈
                  await OpenAngleReturn(true);
+                 // Frames queued before this move don't count.
+                 ConcurrentQueue.Clear();
                  bool ret1 = await SetHAngle(0);
                  (byte, byte) hByte = AngleHelper.ConvertUnsignedAngleToBytes(0);
                  using (CancellationTokenSource cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(20)))
                  {
                      while (!cancellationTokenSource.IsCancellationRequested)
                      {
-                         // Angle frames queued earlier may still be waiting here, so an older
-                         // frame at 0° can end the wait.
                          if (ConcurrentQueue.TryDequeue(out object response) && response != null)
                          {
                              if (response is BaseAngleInfo angleInfo && angleInfo.H_AngleByte == hByte.Item1 && angleInfo.L_AngleByte == hByte.Item2)

@@ -148,7 +148,7 @@ namespace FigSpec.Tests.FS2X
         }
 
         [Fact]
-        public void AutoExposure_ConvergesOnTheSignal_AndRestoresTriggerAndExposure()
+        public void AutoExposure_ConvergesOnTheSignal_AndRestoresTriggerExposureAndFrameRate()
         {
             var camera = Open(EnumWorkingMode.CAM_COMPUTER_CAM);
             int events = 0;
@@ -156,11 +156,12 @@ namespace FigSpec.Tests.FS2X
             camera.GrabedData += d => events++;
             try
             {
-                Assert.True(camera.SetGain(1) && camera.SetExposureTime(300));
+                Assert.True(camera.SetGain(1) && camera.SetExposureTime(300) && camera.SetAcquisitionFrameRate(50));
                 Assert.True(camera.AutoExposure(out float exposure));
                 // the stand-in's brightest samples give about 2 counts/μs: 0.8 × 4096 at ~1650 μs
                 Assert.InRange(exposure, 1400, 1900);
                 Assert.Equal(300, camera.GetExposureTime().Value);
+                Assert.Equal(50, camera.GetAcquisitionFrameRate().Value);
                 Assert.Equal(EnumTriggerMode.On, camera.camera.GetTriggerMode().Value);
                 Assert.False(camera.IsGrab);
                 Assert.Equal(0, events);

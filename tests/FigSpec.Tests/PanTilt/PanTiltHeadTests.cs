@@ -170,6 +170,11 @@ namespace FigSpec.Tests.PanTilt
             Assert.NotEqual(0, s.Angle());
             Assert.True(await M.PositionReset());
             Assert.Equal(0, s.Angle());
+            await M.MoveInDirection(EnumDirection.Right);  // the first reset's frames at 0° must not end the second
+            await Task.Delay(1500);
+            await M.Stop();
+            Assert.True(await M.PositionReset());
+            Assert.Equal(0, s.Angle());
         }
 
         [Fact]

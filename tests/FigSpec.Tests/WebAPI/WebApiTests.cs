@@ -211,6 +211,10 @@ namespace FigSpec.Tests.WebAPI
 
             using (Bitmap thumbnail = HttpTool.DownloadImage(url)) Assert.Equal(60, thumbnail.Width);
             using (Bitmap full = HttpTool.DownloadImage(url, false)) Assert.Equal(120, full.Width);
+
+            Assert.Null(FileUploadApi.GetAlibabaCloudInfo(out string data));
+            var oss = JsonConvert.DeserializeObject<OssSignatureData>(data);
+            Assert.Null(FileUploadApi.FileUploadToAliCloud(Path.GetDirectoryName(local), "shot.png", oss.Policy, oss.accessId, "wrong", oss.callback, oss.Host, oss.Dir).Result);
         }
 
         [Fact]
@@ -239,6 +243,9 @@ namespace FigSpec.Tests.WebAPI
             var got = new TaskCompletionSource<(string, string)>();
             HttpResultHelper.Get("profile", null, (error, data) => got.SetResult((error, data)));
             Assert.Equal("Async", (string)JObject.Parse(Wait(got).Item2)["name"]);
+            var noData = new TaskCompletionSource<(string, string)>();
+            HttpResultHelper.Get("checkUpdate/100000/1/", null, (error, data) => noData.SetResult((error, data)));
+            Assert.Equal((null, null), Wait(noData));
 
             string version = Guid.NewGuid().ToString("N");
             var feedback = new TaskCompletionSource<string>();
