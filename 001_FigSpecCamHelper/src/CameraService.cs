@@ -232,7 +232,7 @@ namespace FigSpecCamHelper
             {
                 Camera.CloseCamera();
             }
-            Camera.Dispose();
+            Camera?.Dispose();
         }
 
         /// <summary>
@@ -264,7 +264,6 @@ namespace FigSpecCamHelper
                         break;
                     case EnumParamType.PixelFormat:
                         CameraParamsSetting.PixelFormat = Camera.GetPixelFormat();
-                        ChangeValue(E_PropertyType.Limit);
                         break;
                     case EnumParamType.Gain:
                         CameraParamsSetting.Gain = Camera.GetGain();

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -210,6 +211,18 @@ namespace FigSpec.Tests.FigSpecCamHelper
             Assert.False(camera.IsGrab || camera.IsOpen || camera.singlechip.IsConnected);
             Assert.True(frames > 0);
             Assert.Equal("changed", FileInfoHelper.GetModelFromFile<CameraParamsSetting>(Files[0]).InstrumentSN);
+        }
+
+        [Fact]
+        public void CloseCamera_AfterTheConnectionWasLost_OnlySaves()
+        {
+            var s = Open();
+            // No driver raises ConnectionLost here, so its handler is called as the event would.
+            typeof(CameraService).GetMethod("Camera_ConnectionLost", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(s, null);
+            Assert.False(s.Connected);
+            s.CameraParamsSetting.InstrumentSN = "lost";
+            s.CloseCamera();
+            Assert.Equal("lost", FileInfoHelper.GetModelFromFile<CameraParamsSetting>(Files[0]).InstrumentSN);
         }
 
         [Fact]
