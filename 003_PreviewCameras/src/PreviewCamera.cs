@@ -160,9 +160,10 @@ namespace PreviewCameras
         {
             if (IsPreview)
             {
-                // Stop only signals; the capture thread ends later and then raises
-                // PlayingFinished.
+                // Waits for the capture thread to end (it raises PlayingFinished), so a Start
+                // right after starts anew.
                 videoSource.SignalToStop();
+                videoSource.WaitForStop();
             }
         }
     }

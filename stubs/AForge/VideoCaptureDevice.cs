@@ -67,6 +67,7 @@ namespace AForge.Video.DirectShow
         int exposure = ExposureDefault;
         CameraControlFlags exposureFlags = CameraControlFlags.Auto;
         volatile bool stopping, running;
+        Thread thread;
 
         public event EventHandler<NewFrameEventArgs> NewFrame;
         public event EventHandler<ReasonToFinishPlaying> PlayingFinished;
@@ -94,8 +95,12 @@ namespace AForge.Video.DirectShow
             stopping = false;
             running = true;
             Size size = (VideoResolution ?? VideoCapabilities[0]).FrameSize;
-            new Thread(() => Capture(size)) { IsBackground = true, Name = "VideoCaptureDevice" }.Start();
+            thread = new Thread(() => Capture(size)) { IsBackground = true, Name = "VideoCaptureDevice" };
+            thread.Start();
         }
+
+        /// <summary>Blocks until the capture thread has ended.</summary>
+        public void WaitForStop() => thread?.Join();
 
         /// <summary>Returns at once; the capture thread ends and raises PlayingFinished.</summary>
         public void SignalToStop() => stopping = true;

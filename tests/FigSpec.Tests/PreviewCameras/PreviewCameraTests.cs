@@ -107,10 +107,15 @@ namespace FigSpec.Tests.PreviewCameras
         public void SetResolution_AppliesListedSizes_IgnoresOthers()
         {
             var camera = Open();
-            var largest = camera.GetResolutions().OrderBy(s => s.Height).Last();
-            camera.SetResolution(largest);
+            var sizes = camera.GetResolutions().OrderBy(s => s.Height);
+            camera.SetResolution(sizes.Last());
             camera.SetResolution(new Size(123, 45));
-            Assert.Equal(largest, Frames(camera, 1)[0].Size);
+            Assert.Equal(sizes.Last(), Frames(camera, 1)[0].Size);
+
+            // Applied by a Start right after a Stop.
+            camera.SetResolution(sizes.First());
+            camera.Stop();
+            Assert.Equal(sizes.First(), Frames(camera, 1)[0].Size);
             StopAndWait(camera, camera.Stop);
         }
 
