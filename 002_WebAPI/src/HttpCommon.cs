@@ -29,9 +29,9 @@ namespace WebAPI
             }
             catch (Exception ex)
             {
-                // On failure the exception text is returned in place of the body, so callers can't
-                // tell an error from content by type.
-                result = ex.Message;
+                // On failure an error_code body is returned, as HttpPost does.
+                result = "{'error_code' : 'null'}";
+                HttpExceptionHandling(ex, ref result);
             }
 
             return result;

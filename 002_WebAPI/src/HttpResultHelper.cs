@@ -157,9 +157,8 @@ namespace WebAPI
                     {
                         if (e.Error == null)
                         {
-                            // The async replies are decoded with the system default code page,
-                            // while the synchronous Post uses whatever HttpTool returns.
-                            var obj = JObject.Parse(Encoding.Default.GetString(e.Result));
+                            // The async replies are decoded as UTF-8, as the synchronous calls are.
+                            var obj = JObject.Parse(Encoding.UTF8.GetString(e.Result));
                             var val = HttpResultHelper.ResultHandle(obj);
                             // When the handled result is "6002", the message field is passed on as
                             // the second argument in place of data.
@@ -199,7 +198,7 @@ namespace WebAPI
                     }
                     else if (e.Error == null)
                     {
-                        var obj = JObject.Parse(Encoding.Default.GetString(e.Result));
+                        var obj = JObject.Parse(Encoding.UTF8.GetString(e.Result));
                         var val = HttpResultHelper.ResultHandle(obj);
                         action?.Invoke(val);
                     }
@@ -236,7 +235,7 @@ namespace WebAPI
                     {
                         if (e.Error == null)
                         {
-                            var obj = JObject.Parse(Encoding.Default.GetString(e.Result));
+                            var obj = JObject.Parse(Encoding.UTF8.GetString(e.Result));
                             var val= HttpResultHelper.ResultHandle(obj);
                             action?.Invoke(val);
                         }
@@ -270,7 +269,7 @@ namespace WebAPI
                     {
                         if (e.Error == null)
                         {
-                            var obj = JObject.Parse(Encoding.Default.GetString(e.Result));
+                            var obj = JObject.Parse(Encoding.UTF8.GetString(e.Result));
                             var val = HttpResultHelper.ResultHandle(obj);
                             action?.Invoke(val);
                         }

@@ -61,8 +61,8 @@ namespace WebAPI
             SetServicePointManager();
 
             string result = string.Empty;
-            // The loop runs at most once unless the status is not OK; in that case continue
-            // re-sends the whole request with no limit or delay.
+            // The loop runs once: any status that does not throw (a 2xx such as 201 or 204 too)
+            // is read as the reply.
             while (true)
             {
                 try
@@ -90,11 +90,8 @@ namespace WebAPI
                         streamWriter.Close();
                     }
 
-                    HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-                    if (response.StatusCode != HttpStatusCode.OK) continue;
-                    Stream responseStream = response.GetResponseStream();
-
-                    using (StreamReader streamReader = new StreamReader(responseStream))
+                    using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
+                    using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
                         result = streamReader.ReadToEnd();
                 }
                 catch (Exception ex)
@@ -160,6 +157,11 @@ namespace WebAPI
             {
                 HttpExceptionHandling(ex, ref result);
             }
+            finally
+            {
+                streamReader?.Close();
+                response?.Close();
+            }
 
             return string.IsNullOrEmpty(result) ? @"{'error_code' : 'null'}" : result;
         }
@@ -178,9 +180,8 @@ namespace WebAPI
         {
             SetServicePointManager();
 
-            // Encoding a null data throws here, outside the try block, so the bs null check never
-            // applies.
-            byte[] bs = Encoding.GetEncoding("UTF-8").GetBytes(data);
+            // A null data sends an empty body.
+            byte[] bs = data == null ? null : Encoding.GetEncoding("UTF-8").GetBytes(data);
             Encoding encoding = Encoding.UTF8;
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
@@ -243,7 +244,7 @@ namespace WebAPI
             SetServicePointManager();
 
             StreamReader streamReader = null;
-            byte[] bs = Encoding.GetEncoding("UTF-8").GetBytes(data);
+            byte[] bs = data == null ? null : Encoding.GetEncoding("UTF-8").GetBytes(data);
             Encoding encoding = Encoding.UTF8;
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
@@ -311,7 +312,8 @@ namespace WebAPI
             StreamContent fileStreamContent = new StreamContent(File.OpenRead(Path.Combine(filePath, filename)));
             try
             {
-                MultipartFormDataContent multipartForm = new MultipartFormDataContent(Guid.NewGuid().ToString())
+                // Disposing the form disposes its parts, and so closes the file.
+                using MultipartFormDataContent multipartForm = new MultipartFormDataContent(Guid.NewGuid().ToString())
                 {
                     { new ByteArrayContent(Encoding.UTF8.GetBytes(accessId)), "\"OSSAccessKeyId\"" },
                     { new ByteArrayContent(Encoding.UTF8.GetBytes(dir + filename)), "\"Key\"" },
@@ -328,7 +330,7 @@ namespace WebAPI
                 // Clearing filename* leaves only the plain filename parameter in the file part.
                 fileStreamContent.Headers.ContentDisposition.FileNameStar = null; //Remove the ContentDispositionHeaderValue property FilenameStar and this ensures that just filename is sent:
 
-                HttpResponseMessage response = await httpClient.PostAsync(host, multipartForm);
+                using HttpResponseMessage response = await httpClient.PostAsync(host, multipartForm);
                 if (!response.IsSuccessStatusCode)
                 {
                     // Gateway and request timeouts both map to "504"; other failures return the
@@ -437,6 +439,10 @@ namespace WebAPI
             {
                 memoryStream = null;
             }
+            finally
+            {
+                response?.Close();
+            }
         }
 
         public void Download(string url, string fileName, DownloadProgressChangedEventHandler downloadProgressChanged = null,
@@ -452,9 +458,8 @@ namespace WebAPI
                 {
                     FileInfo file = new FileInfo(fileName);
                     if (!Directory.Exists(file.DirectoryName)) Directory.CreateDirectory(file.DirectoryName);
-                    // Every existing file in the target directory is deleted before the download,
-                    // not just fileName.
-                    foreach (var item in Directory.GetFiles(file.DirectoryName))
+                    // An existing file of the same name is deleted before the download.
+                    foreach (var item in Directory.GetFiles(file.DirectoryName, file.Name))
                     {
                         File.Delete(item);
                     }

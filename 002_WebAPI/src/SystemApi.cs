@@ -33,7 +33,8 @@ namespace WebAPI
 				result = HttpResultHelper.ResultHandle(obj);
 				if (string.IsNullOrEmpty(result))
 				{
-					if (obj["data"]!=null)
+					// A data of JSON null leaves the empty version.
+					if (obj["data"]?.Type == JTokenType.Object)
 						version = Newtonsoft.Json.JsonConvert.DeserializeObject<Versions>(obj["data"].ToString(),new Newtonsoft.Json.JsonSerializerSettings
 						{
 							MissingMemberHandling = Newtonsoft.Json.MissingMemberHandling.Ignore,

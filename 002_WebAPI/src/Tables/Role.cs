@@ -64,12 +64,12 @@ namespace WebAPI.Tables
         /// <summary>
         ///     Gets or sets the created_at.
         /// </summary>
-        public DateTime create_at { get; set; }
+        public DateTime created_at { get; set; }
 
         /// <summary>
         ///     Gets or sets the updated_at.
         /// </summary>
-        public DateTime change_at { get; set; }
+        public DateTime updated_at { get; set; }
 
         /// <summary>
         ///     Gets or sets the deleted_at.

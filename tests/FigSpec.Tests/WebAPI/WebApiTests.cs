@@ -215,6 +215,14 @@ namespace FigSpec.Tests.WebAPI
             Assert.Null(FileUploadApi.GetAlibabaCloudInfo(out string data));
             var oss = JsonConvert.DeserializeObject<OssSignatureData>(data);
             Assert.Null(FileUploadApi.FileUploadToAliCloud(Path.GetDirectoryName(local), "shot.png", oss.Policy, oss.accessId, "wrong", oss.callback, oss.Host, oss.Dir).Result);
+
+            // A download to a file replaces only that file in its folder.
+            string copy = Path.Combine(Path.GetDirectoryName(local), "copy.png");
+            File.WriteAllText(copy, "old");
+            var saved = new TaskCompletionSource<Exception>();
+            new HttpTool().Download(url, copy, null, (s, e) => saved.SetResult(e.Error));
+            Assert.Null(Wait(saved));
+            Assert.Equal(File.ReadAllBytes(local), File.ReadAllBytes(copy));
         }
 
         [Fact]
