@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Cameras;
 using Cameras.Enumerates;
 using Cameras.Parms;
@@ -66,6 +67,9 @@ namespace FigSpec.Tests.Cameras
         [Fact]
         public void OpenGrabClose_DeliversFramesOfTheCurrentSize()
         {
+            var cmd = new ZenlanoCameraCmdExtern(null);
+            Assert.True(cmd.Init());
+            Assert.False(cmd.OpenDevice(new ZenlanoCam_Device { driverId = "ZL-USB3-9" }));   // not plugged in
             var camera = Open();
             int closed = 0;
             camera.CameraClosed += () => closed++;
@@ -79,6 +83,24 @@ namespace FigSpec.Tests.Cameras
             camera.CloseCamera();
             Assert.False(camera.IsOpen);
             Assert.Equal(1, closed);
+        }
+
+        [Fact]
+        public void CloseWhileGrabbing_EndsTheGrab()
+        {
+            var camera = Open();
+            int frames = 0;
+            camera.GrabedData += _ => Interlocked.Increment(ref frames);
+            camera.StartGrab();
+            camera.CloseCamera();
+            Assert.False(camera.IsGrab);
+            frames = 0;
+            var other = Open();     // the device opened and grabbing again
+            other.StartGrab();
+            Thread.Sleep(300);
+            other.StopGrab();
+            other.CloseCamera();
+            Assert.Equal(0, frames);
         }
 
         [Fact]

@@ -95,11 +95,12 @@ namespace Cameras.Zenlano
         }
 
         /// <summary>
-        /// Device teardown comes before base.CloseCamera, and it runs even when the camera is not
-        /// open.
+        /// Grabbing is stopped first, then device teardown comes before base.CloseCamera, and it
+        /// runs even when the camera is not open.
         /// </summary>
         public override void CloseCamera()
         {
+            StopGrab();
             camera.CloseDevice();
             camera.UnInit();
             base.CloseCamera();

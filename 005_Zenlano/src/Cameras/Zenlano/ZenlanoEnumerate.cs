@@ -25,8 +25,7 @@ namespace Cameras.Zenlano
                 Logger.WriteLog("Init");
                 var devices = cameraCmd.EnumDevices();
                 Logger.WriteLog($"EnumDevices={devices.Length}");
-                // This early return skips UnInit.
-                if (devices.Length == 0) return result;
+                if (devices.Length == 0) { cameraCmd.UnInit(); return result; }
 
                 foreach (var device in devices)
                 {

@@ -62,22 +62,21 @@ namespace Cameras.Zenlano.Expands
         //枚举
         public ZenlanoCam_Device[] EnumDevices()
         {
-            // The buffer the driver fills with device records is sized at 0x20000 bytes and is not
-            // freed here.
+            // The buffer the driver fills with device records is sized at 0x20000 bytes.
             IntPtr pDevices = Marshal.AllocHGlobal(0x20000);
             // The driver's return value is taken as the device count; a negative count turns into
             // a very large uint after the cast.
-            return ZenlanoCamSdk.Ptr2Device(pDevices, (uint)ZenlanoCamSdk.ZenlanoCam_EnumDrivers(pDevices));
+            var devices = ZenlanoCamSdk.Ptr2Device(pDevices, (uint)ZenlanoCamSdk.ZenlanoCam_EnumDrivers(pDevices));
+            Marshal.FreeHGlobal(pDevices);
+            return devices;
         }
         //连接
         public bool OpenDevice(ZenlanoCam_Device device)
         {
             try
             {
-                // The driver's return code is ignored, so this only reports false when the call
-                // throws.
                 int ret = ZenlanoCamSdk.ZenlanoCam_OpenDriver(device.driverId);
-                return true;
+                return ret == 0;
             }
             catch (Exception)
             {
@@ -279,9 +278,8 @@ namespace Cameras.Zenlano.Expands
             {
                 ret = ret && ZenlanoCamSdk.ZenlanoCam_SendFps(exposureFps);
             }
-            // The result of the frame rate step is discarded; only the exposure send decides the
-            // return value.
-            return ZenlanoCamSdk.ZenlanoCam_SendExposure(exposureTime);
+            // A failed frame rate step fails the whole set, as the exposure would not fit a frame.
+            return ret && ZenlanoCamSdk.ZenlanoCam_SendExposure(exposureTime);
         }
 
         public bool GetExposureTimeRange(out float max, out float min)
