@@ -17,9 +17,9 @@ namespace Cameras.RalsavelCameraLink
             string[] portNames = SerialPort.GetPortNames();
             foreach (string portName in portNames)
             {
-                // Assumes port names of the form COMn; strips the prefix letters to get the
-                // number. A name in any other form makes Convert throw.
-                int portNum = Convert.ToInt32(portName.TrimStart('C', 'O', 'M'));
+                // Takes port names of the form COMn; strips the prefix letters to get the
+                // number. A name in any other form (e.g. /dev/ttyUSB0) is skipped.
+                if (!int.TryParse(portName.TrimStart('C', 'O', 'M'), out int portNum)) continue;
                 //串口命令初始化
                 bool status = cmd.InitCmd(portNum, 115200);
                 if (status)

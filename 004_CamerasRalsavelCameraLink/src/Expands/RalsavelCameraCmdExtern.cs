@@ -20,8 +20,10 @@ namespace Cameras.RalsavelCameraLink.Expands
         public bool InitCmd(int port = 2, int baudRate = 115200)
         {
             int timeout = 500;
+            object gate = new object();
             // timeout is a captured local shared by both threads. The worker sets it to 0 to end
-            // the wait early, and the loop counting it down tells the worker it came too late.
+            // the wait early, and the loop counting it down tells the worker it came too late;
+            // gate keeps the worker's check and store apart from the count-down.
             ThreadPool.QueueUserWorkItem(delegate
             {
                 try
@@ -30,10 +32,13 @@ namespace Cameras.RalsavelCameraLink.Expands
                     // Handles of 0 or 1 are treated as failures. If the wait has already expired,
                     // the handle is not kept, so a late open never becomes live after false was
                     // returned.
-                    if (intPtr.ToInt64() > 1L && timeout > 0)
+                    lock (gate)
                     {
-                        camera = intPtr;
-                        return;
+                        if (intPtr.ToInt64() > 1L && timeout > 0)
+                        {
+                            camera = intPtr;
+                            return;
+                        }
                     }
                     // Releases a rejected or late handle so the port is not left open.
                     RalsavelCameraCmd.CamL_UnInit(intPtr);
@@ -52,7 +57,7 @@ namespace Cameras.RalsavelCameraLink.Expands
             // on camera having been written before the loop exits.
             while (timeout > 0)
             {
-                timeout -= 10;
+                lock (gate) timeout -= 10;
                 Thread.Sleep(10);
             }
             return camera != IntPtr.Zero;
@@ -104,9 +109,7 @@ namespace Cameras.RalsavelCameraLink.Expands
         {
             byte[] array = new byte[16];
             RalsavelCameraCmd.CamL_GetPN(camera, array);
-            // Unlike the other string reads, this decodes all 16 bytes as UTF-8, so trailing NUL
-            // bytes stay in the returned string.
-            return Encoding.UTF8.GetString(array);
+            return CmdHelper.Bytes2String(array);
         }
 
         public string GetSN()

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Cameras;
+using Cameras.Enumerates;
 using Cameras.Parms;
 using Cameras.RalsavelCameraLink;
 using Cameras.RalsavelCameraLink.Entitys;
@@ -30,6 +31,13 @@ namespace FigSpec.Tests.Cameras
         {
             var resource = RalsavelCameraLinkExtern.GetServers().SelectMany(s => s.Resources).First(r => r.ResourceName.Contains("CameraLink Full Mono"));
             return new RalsavelCameraLinkCamera(new RalsavelCameraLinkInfo { Resource = resource, PortNum = 1, SensorType = EnumSensorType.LNIR }, inf);
+        }
+
+        [Fact]
+        public void Enumerate_SkipsPortsNotNamedCom()
+        {
+            // the harness's ports are /dev/ttyUSBn: none is a COMn port, so no camera, and no throw
+            Assert.Empty(CameraEnumerate.GetCameras(new FigSpecInf { SensorType = EnumSensorType.LNIR, SensorSN = "LN640CL0001" }));
         }
 
         [Fact]
