@@ -287,14 +287,14 @@ namespace PanTilt.Core
             //启动定时器
             StateVerifyTimer.Start();
             // Runs on the serial receive thread for bytes that arrive while no reply is awaited.
-            // Angle frames are queued for PositionReset; preset-status frames are parsed and
-            // removed from the buffer but their result is discarded. The listeners are built on
-            // each call, so they match the current head's address.
+            // Angle frames are queued for PositionReset, at most 100 between resets; preset-status
+            // frames are parsed and removed from the buffer but their result is discarded. The
+            // listeners are built on each call, so they match the current head's address.
             serialPort.PassiveCmd = (olock, buf) =>
             {
                 var ListenPresetPositionStatus = new ListenPresetPositionStatusReturnFeedback();//监听：向控制器发送查询命令后，控制器反馈的预置点状态
                 var ListenAngle = new ListenAngleReturnFeedback();//监听：控制器对应开启反馈状态后，控制器周期发送的角度信息
-                if (ListenAngle.CheckAndHandle(olock, buf,out BaseAngleInfo angleInfo))
+                if (ListenAngle.CheckAndHandle(olock, buf,out BaseAngleInfo angleInfo) && ConcurrentQueue.Count < 100)
                 {
                     ConcurrentQueue.Enqueue(angleInfo);
                 }
@@ -410,9 +410,7 @@ namespace PanTilt.Core
                 {
                     this.OnConnectChange(ConnectName, resultH_Angle.Success);
                 }
-                // Returns true whenever the port opened, even if the device then failed to answer;
-                // IsConnected holds the real outcome.
-                return true;
+                return IsConnected;
             }
             return false;
         }
@@ -426,6 +424,7 @@ namespace PanTilt.Core
         /// <returns></returns>
         private async Task<Result<T>> SendCmdThreadSafe<T>(BaseCmd<T> cmd, int timeout = 2000)
         {
+            bool gateTaken = false;
             try
             {
                 //等待上一个发送命令完全回应
@@ -441,6 +440,7 @@ namespace PanTilt.Core
                                 if (IsAvilale)
                                 {
                                     IsAvilale = false;
+                                    gateTaken = true;
                                     break;
                                 }
                             }
@@ -451,8 +451,6 @@ namespace PanTilt.Core
                         if (cts.Token.IsCancellationRequested)
                         {
                             WriteLog($"等待状态更新超时，当前超时时间:{timeout}");
-                            // This path also passes through the finally below and reopens the
-                            // gate, even though this caller never took it.
                             return new Result<T>(false);
                         }
                     }
@@ -474,7 +472,11 @@ namespace PanTilt.Core
             }
             finally
             {
-                IsAvilale = true;
+                // Only the caller that took the gate opens it again.
+                if (gateTaken)
+                {
+                    IsAvilale = true;
+                }
             }
         }
         #region 发送指令
@@ -588,8 +590,7 @@ namespace PanTilt.Core
         /// <returns>true设置成功，false设置失败</returns>
         public async Task<bool> SetPresetSpeed(byte presetNumber, double speed)
         {
-            // The V_Speed field receives the preset number, not a speed.
-            SendPresetSpeed sendPresetSpeed = new SendPresetSpeed(new PresetConfigInfo { H_Speed = speed, V_Speed = presetNumber, PositionNum = presetNumber });
+            SendPresetSpeed sendPresetSpeed = new SendPresetSpeed(new PresetConfigInfo { H_Speed = speed, V_Speed = speed, PositionNum = presetNumber });
             return (await SendCmdThreadSafe(sendPresetSpeed, 2000)).Success;
         }
         #endregion

@@ -92,7 +92,10 @@ namespace PanTilt.Core
             {
                 if (value)
                 {
-                    receiveDatas.Clear();
+                    lock (olock)
+                    {
+                        receiveDatas.Clear();
+                    }
                     LastSendTime = DateTime.Now;
                 }
                 _waitReply = value;
@@ -112,12 +115,15 @@ namespace PanTilt.Core
             //创建取消任务令牌
             CancellationTokenSource cts = new CancellationTokenSource();
             // The open runs on the pool so a hanging driver cannot block past the timeout. The
-            // cancel token only stops a task that has not started.
+            // cancel token stops a task that has not started, and closes a port opened too late.
             Task<bool> task = Task.Run(() =>
             {
                 try
                 {
-                    receiveDatas.Clear();
+                    lock (olock)
+                    {
+                        receiveDatas.Clear();
+                    }
                     this.BaudRate = baudRate;
                     serialPort = new SerialPort(portName, BaudRate, Parity, DataBits)
                     {
@@ -125,15 +131,23 @@ namespace PanTilt.Core
                         WriteTimeout = 500
                     };
 
-                    serialPort.Open();
+                    SerialPort opening = serialPort;
+                    opening.Open();
+                    if (cts.IsCancellationRequested)
+                    {
+                        // The caller was already told the open failed.
+                        opening.Close();
+                        return false;
+                    }
                     // Subscribed after Open succeeds, so no handler is attached to a port that
                     // failed to open.
-                    serialPort.DataReceived += SerialPort_DataReceived;
+                    opening.DataReceived += SerialPort_DataReceived;
                     return true;
 
                 }
-                catch
+                catch (Exception e)
                 {
+                    WriteLog("打开串口失败：" + e.Message);
                     return false;
                 }
 
@@ -142,8 +156,6 @@ namespace PanTilt.Core
             {
                 return task.Result;
             }
-            // After a timeout the background open may still finish later and leave a port open
-            // with the handler attached.
             cts.Cancel();//取消任务执行
             this.Close();
             return false;
@@ -338,7 +350,8 @@ namespace PanTilt.Core
                 var receiveBytes = new byte[readCount];
                 // Read outside the lock; only the append to the shared buffer and the stale-data
                 // clear are locked.
-                serialPort.Read(receiveBytes, 0, readCount);
+                readCount = serialPort.Read(receiveBytes, 0, readCount);
+                Array.Resize(ref receiveBytes, readCount);
                 lock (olock)
                 {
                     // If more than 3 s pass between arrivals, the old bytes are dropped as an

@@ -67,10 +67,10 @@ namespace PanTilt.Entities
             {
                 if (PanTiltBaseInfos[i].Add == panTiltBaseInfo.Add)
                 {
-                    // The clear comes before the add. If both lists are the same instance, the
-                    // presets end up empty.
+                    // Copied before the clear, since the stored device may be the one passed in.
+                    List<byte> presets = new List<byte>(panTiltBaseInfo.PresetPositionList);
                     PanTiltBaseInfos[i].PresetPositionList.Clear();
-                    PanTiltBaseInfos[i].PresetPositionList.AddRange(panTiltBaseInfo.PresetPositionList);
+                    PanTiltBaseInfos[i].PresetPositionList.AddRange(presets);
                     PanTiltBaseInfos[i].PortName = panTiltBaseInfo.PortName;
                     PanTiltBaseInfos[i].VSpeedInfo.Speed = panTiltBaseInfo.VSpeedInfo.Speed;
                     PanTiltBaseInfos[i].HSpeedInfo.Speed = panTiltBaseInfo.HSpeedInfo.Speed;

@@ -149,7 +149,7 @@ namespace PanTilt.Utils
             string subString = text;
             if (Encoding.Default.GetBytes(text).Length > length)
             {
-                int startIndex = length / 2;
+                int startIndex = 0;
                 int endIndex = length;
                 startIndex = startIndex > text.Length ? text.Length : startIndex;
                 endIndex = endIndex > text.Length ? text.Length : endIndex;

@@ -27,6 +27,7 @@ namespace FigSpec.Tests.PanTilt
         public readonly double LoadedHSpeed;
         public readonly ConcurrentQueue<(string, bool)> ConnectChanges = new ConcurrentQueue<(string, bool)>();
         private readonly List<byte> received = new List<byte>();
+        public readonly List<DateTime> Sent = new List<DateTime>();
 
         public PanTiltSession()
         {
@@ -52,9 +53,10 @@ namespace FigSpec.Tests.PanTilt
             if (!M.IsConnected) M.Connect().Wait();
         }
 
-        /// <summary>The manager logs what it receives; the head's pan reply is FF addr 00 59 H L sum.</summary>
+        /// <summary>The manager logs what it sends and receives; the head's pan reply is FF addr 00 59 H L sum.</summary>
         private void Log(string msg)
         {
+            if (msg.StartsWith("发送：")) lock (Sent) Sent.Add(DateTime.UtcNow);
             if (!msg.StartsWith("接收：")) return;
             lock (received) received.AddRange(msg.Substring(3).Split('-').Select(h => Convert.ToByte(h, 16)));
         }
@@ -118,6 +120,21 @@ namespace FigSpec.Tests.PanTilt
             M.StatusChanged -= h;
             Assert.Contains(true, status);
             Assert.False(await M.Connect());   // already connected
+
+            // a head selected at an address that does not answer on the port
+            M.AppConfig.PanTiltBaseInfos.Add(new PanTiltBaseInfo { Add = (byte)(s.Address + 4), PortName = "/dev/ttyUSB0" });
+            M.RefreshPanTilt(1);
+            M.Close();
+            try
+            {
+                Assert.False(await M.Connect());
+                Assert.False(M.IsConnected);
+            }
+            finally
+            {
+                M.AppConfig.PanTiltBaseInfos.RemoveAt(1);
+                M.RefreshPanTilt(0);
+            }
         }
 
         [Fact]
@@ -131,6 +148,25 @@ namespace FigSpec.Tests.PanTilt
             Assert.NotEqual(a0, a1);
             await Task.Delay(300);
             Assert.Equal(a1, s.Angle());
+        }
+
+        [Fact]
+        public async Task Commands_FromSeveralCallers_TakeTurns()
+        {
+            lock (s.Sent) s.Sent.Clear();
+            var stops = new List<Task<bool>>();
+            for (int i = 0; i < 12; i++)
+            {
+                stops.Add(M.Stop());
+                await Task.Delay(100);
+            }
+            await Task.WhenAll(stops);
+            Assert.Contains(false, stops.Select(t => t.Result));   // some callers timed out waiting
+            List<DateTime> sent;
+            lock (s.Sent) sent = s.Sent.ToList();
+            // a caller that timed out must not open the gate another holds: frames keep the 400 ms pause
+            for (int i = 1; i < sent.Count; i++)
+                Assert.True((sent[i] - sent[i - 1]).TotalMilliseconds >= 390, $"frames {i - 1} and {i} only {(sent[i] - sent[i - 1]).TotalMilliseconds} ms apart");
         }
 
         [Fact]

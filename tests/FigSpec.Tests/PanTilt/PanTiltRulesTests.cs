@@ -34,6 +34,9 @@ namespace FigSpec.Tests.PanTilt
             Assert.True(config.GetPanTilt(2, out PanTiltBaseInfo pt));
             Assert.Equal(("b", 20d), (pt.PortName, pt.HSpeedInfo.Speed));
             Assert.Equal(new List<byte> { 4 }, pt.PresetPositionList);
+            pt.PortName = "c";                           // the stored device itself, edited and passed back
+            Assert.True(config.Update(pt));
+            Assert.Equal(new List<byte> { 4 }, pt.PresetPositionList);
             Assert.Throws<ArgumentNullException>(() => config.Add(null));
             config.Generate();                           // empty staging wipes the list
             Assert.False(config.Contains(2));
