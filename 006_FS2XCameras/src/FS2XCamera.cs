@@ -86,8 +86,8 @@ namespace FS2XCameras
         /// <param name="mode">工作模式</param>
         void SetTriggerModeByWorkingMode(EnumWorkingMode mode)
         {
-            // Up to 3 attempts. In the triggered modes, success reflects only the
-            // SetTriggerActivation call, and the result is never reported to the caller.
+            // Up to 3 attempts. In the triggered modes, success needs both the SetTriggerMode and
+            // the SetTriggerActivation call, and the result is never reported to the caller.
             int num = 3;
             do
             {
@@ -97,7 +97,7 @@ namespace FS2XCameras
                     case EnumWorkingMode.CAM_COMPUTER_CAM:
                         {
                             success = camera.SetTriggerMode(EnumTriggerMode.TriggerModeOn);
-                            success = camera.SetTriggerActivation(EnumTriggerActivation.RisingEdge);
+                            success = success && camera.SetTriggerActivation(EnumTriggerActivation.RisingEdge);
                             break;
                         }
                     case EnumWorkingMode.CAM_COMPUTER_SCAN:
@@ -108,7 +108,7 @@ namespace FS2XCameras
                     case EnumWorkingMode.CAM_STANDALONE:
                         {
                             success = camera.SetTriggerMode(EnumTriggerMode.TriggerModeOn);
-                            success = camera.SetTriggerActivation(EnumTriggerActivation.RisingEdge);
+                            success = success && camera.SetTriggerActivation(EnumTriggerActivation.RisingEdge);
                             break;
                         }
                     default:
@@ -302,62 +302,68 @@ namespace FS2XCameras
                 throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.FILE_INVALID));
             }
 
-            // grabFlag is cleared again at the end of this method. It only stops a second call
-            // that overlaps one still in progress.
+            // grabFlag is cleared again when this method ends, also when it throws. It only stops
+            // a second call that overlaps one still in progress.
             if (grabFlag)
             {
                 return;
             }
             grabFlag = true;
 
-            if (workingMode == EnumWorkingMode.CAM_STANDALONE || workingMode == EnumWorkingMode.CAM_COMPUTER_CAM)
-            {//单机模式和电脑-相机模式都发送参数启动推扫
-                if (limitMaxFrameRate && Info.PixelSize != 0)
-                {//限制相机最大采集速度
-                    //电机最大移动速度 = 电机最大速度 * 螺距 / 200 * 1000 / 像素大小 / 像素合并
-                    float autoGrabMaxSpeed = Info.MaxSpeed * Info.Pitch / 200 * 1000 / (Info.PixelSize * sampleBinning);
-                    frameRate = Math.Min(autoGrabMaxSpeed, frameRate);
-                }
-                // M8 sensors get one extra line in the count sent to the board.
-                if (camera.Info.SensorType == Cameras.EnumSensorType.M8)
-                {//M8多发波，添加一行
-                    lines += 1;
-                }
-                // The board receives the adjusted frame rate and line count before the camera is
-                // configured. If the send fails, nothing has been started.
-                bool checkSendGrabParams = Task.Run(() => singlechip.SendGrabParams(new StructGrabParams()
-                {
-                    AcquisitionFrameRate = frameRate,
-                    SpatialPixel = lines,
-                    SpatialBinning = (byte)sampleBinning
-                })).GetAwaiter().GetResult();
+            try
+            {
+                if (workingMode == EnumWorkingMode.CAM_STANDALONE || workingMode == EnumWorkingMode.CAM_COMPUTER_CAM)
+                {//单机模式和电脑-相机模式都发送参数启动推扫
+                    if (limitMaxFrameRate && Info.PixelSize != 0)
+                    {//限制相机最大采集速度
+                        //电机最大移动速度 = 电机最大速度 * 螺距 / 200 * 1000 / 像素大小 / 像素合并
+                        float autoGrabMaxSpeed = Info.MaxSpeed * Info.Pitch / 200 * 1000 / (Info.PixelSize * sampleBinning);
+                        frameRate = Math.Min(autoGrabMaxSpeed, frameRate);
+                    }
+                    // M8 sensors get one extra line in the count sent to the board.
+                    if (camera.Info.SensorType == Cameras.EnumSensorType.M8)
+                    {//M8多发波，添加一行
+                        lines += 1;
+                    }
+                    // The board receives the adjusted frame rate and line count before the camera is
+                    // configured. If the send fails, nothing has been started.
+                    bool checkSendGrabParams = Task.Run(() => singlechip.SendGrabParams(new StructGrabParams()
+                    {
+                        AcquisitionFrameRate = frameRate,
+                        SpatialPixel = lines,
+                        SpatialBinning = (byte)sampleBinning
+                    })).GetAwaiter().GetResult();
 
-                if (!checkSendGrabParams)
-                {
-                    grabFlag = false;
-                    throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.READ_DATA));
-                }
-                camera.SetAcquisitionFrameRate(frameRate);
-                // The camera is started before the board is told to measure, so it is already
-                // grabbing when the scan runs. The board is sent a stop first so that the measure
-                // begins from a stopped state.
-                camera.StartGrab();
-                bool checkSendStartStop = Task.Run(() => singlechip.SendStop()).GetAwaiter().GetResult();
-                // The measure is sent only if the stop succeeded.
-                bool checkSendStartMeasure = checkSendStartStop && Task.Run(() => singlechip.SendMeasure()).GetAwaiter().GetResult();
+                    if (!checkSendGrabParams)
+                    {
+                        grabFlag = false;
+                        throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.READ_DATA));
+                    }
+                    camera.SetAcquisitionFrameRate(frameRate);
+                    // The camera is started before the board is told to measure, so it is already
+                    // grabbing when the scan runs. The board is sent a stop first so that the measure
+                    // begins from a stopped state.
+                    camera.StartGrab();
+                    bool checkSendStartStop = Task.Run(() => singlechip.SendStop()).GetAwaiter().GetResult();
+                    // The measure is sent only if the stop succeeded.
+                    bool checkSendStartMeasure = checkSendStartStop && Task.Run(() => singlechip.SendMeasure()).GetAwaiter().GetResult();
 
-                if (!checkSendStartStop || !checkSendStartMeasure)
-                {
-                    grabFlag = false;
-                    throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.SEND_COMMAND_FAILED));
+                    if (!checkSendStartStop || !checkSendStartMeasure)
+                    {
+                        camera.StopGrab();
+                        grabFlag = false;
+                        throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.SEND_COMMAND_FAILED));
+                    }
+                }
+                else if (workingMode == EnumWorkingMode.CAM_COMPUTER_SCAN)
+                {//电脑-推扫模式
+                    camera.StartGrab();
                 }
             }
-            else if (workingMode == EnumWorkingMode.CAM_COMPUTER_SCAN)
-            {//电脑-推扫模式
-                camera.StartGrab();
+            finally
+            {
+                grabFlag = false;
             }
-
-            grabFlag = false;
         }
         public void StopGrab()
         {
@@ -399,10 +405,6 @@ namespace FS2XCameras
 
             Stopwatch stopwatch = Stopwatch.StartNew();
 
-            // While set, the forwarding handlers send frames into grabDataQueue and suppress
-            // GrabStarted, GrabStopped and ParamChanged, so subscribers do not see the calibration
-            // run.
-            calcAutoExposure = true;
             EnumPixelFormat pixelFormat = camera.GetPixelFormat().Value;  //像素格式
             ExposureTime exposureTimeLimit = camera.GetExposureTime();  //曝光时间限制
             TriggerMode triggerMode = camera.GetTriggerMode();  //触发模式
@@ -415,82 +417,91 @@ namespace FS2XCameras
             // 信号容许的最小误差
             double toleranceSignal = pixelFormatMaxSignal * targetSignalToleranceRatio;
 
-            //关闭触发，开始采集
-            camera.SetTriggerMode(EnumTriggerMode.TriggerModeOff);
-            camera.StartGrab();
-            bool flag = false;
-            // Each pass applies the current estimate, then samples at the highest frame rate the
-            // camera reports, so a pass costs little time at short exposures.
-            do
+            // While set, the forwarding handlers send frames into grabDataQueue and suppress
+            // GrabStarted, GrabStopped and ParamChanged, so subscribers do not see the calibration
+            // run.
+            calcAutoExposure = true;
+            try
             {
-                camera.SetExposureTime(exposureTime);
-                camera.SetAcquisitionFrameRate(camera.GetAcquisitionFrameRate().Max);
-
-                //采集数据，每行取最亮的40%采样点的最大信号值
-                grabDataQueue = new ConcurrentQueue<GrabData>();//重置数据采集队列
-                List<ushort> signals = new List<ushort>();
-                while (true)
+                //关闭触发，开始采集
+                camera.SetTriggerMode(EnumTriggerMode.TriggerModeOff);
+                camera.StartGrab();
+                bool flag = false;
+                // Each pass applies the current estimate, then samples at the highest frame rate the
+                // camera reports, so a pass costs little time at short exposures.
+                do
                 {
-                    if (grabDataQueue.TryDequeue(out GrabData grabData))
+                    camera.SetExposureTime(exposureTime);
+                    camera.SetAcquisitionFrameRate(camera.GetAcquisitionFrameRate().Max);
+
+                    //采集数据，每行取最亮的40%采样点的最大信号值
+                    grabDataQueue = new ConcurrentQueue<GrabData>();//重置数据采集队列
+                    List<ushort> signals = new List<ushort>();
+                    while (true)
                     {
-                        ushort[] samplesMaxSignals = GetSamplesMaxSignal(grabData);
-                        // Only the brightest 40 % of the per-sample maxima in each frame are kept.
-                        // With 640 samples that is 256 values per frame, and with the default 10
-                        // grab lines the pass ends after 2560 values. Below 3 samples the capacity
-                        // is 0, so the pass ends after the first frame with no values.
-                        int capacity = (int)(samplesMaxSignals.Length * 0.4);
-                        signals.AddRange(samplesMaxSignals.AsParallel().OrderByDescending(i => i).Take(capacity));
-                        if (signals.Count >= capacity * grabLines)
+                        if (grabDataQueue.TryDequeue(out GrabData grabData))
+                        {
+                            ushort[] samplesMaxSignals = GetSamplesMaxSignal(grabData);
+                            // Only the brightest 40 % of the per-sample maxima in each frame are kept.
+                            // With 640 samples that is 256 values per frame, and with the default 10
+                            // grab lines the pass ends after 2560 values. Below 3 samples the capacity
+                            // is 0, so the pass ends after the first frame with no values.
+                            int capacity = (int)(samplesMaxSignals.Length * 0.4);
+                            signals.AddRange(samplesMaxSignals.AsParallel().OrderByDescending(i => i).Take(capacity));
+                            if (signals.Count >= capacity * grabLines)
+                            {
+                                break;
+                            }
+                        }
+                        else
+                        {
+                            Thread.Sleep(10);
+                        }
+                        // The same stopwatch bounds the whole method, so a camera that stops
+                        // delivering frames ends both this wait and the outer loop.
+                        if (stopwatch.ElapsedMilliseconds > timeout)
                         {
                             break;
                         }
                     }
-                    else
+                    // If no frame arrived before the timeout, the estimate stays as it was and flag
+                    // keeps its previous value.
+                    if (signals.Count > 0)
                     {
-                        Thread.Sleep(10);
+                        //采样后排序取大头的50%计算平均值
+                        double sampleSignal = signals.AsParallel().OrderByDescending(i => i).Take((int)(signals.Count * 0.5)).Average(i => i);
+                        // Flooring at the tolerance keeps a dark or zero reading from dividing by zero
+                        // or making the exposure jump by a huge factor.
+                        sampleSignal = Math.Max(sampleSignal, toleranceSignal);
+                        // Signal is taken as proportional to exposure time. Example: with a target of
+                        // 3276 at 500 μs and a measured 1000, the next estimate is 3276 × 500 / 1000 =
+                        // 1638 μs.
+                        exposureTime = (float)(targetSignal * exposureTime / sampleSignal);
+                        // Another pass runs only while the estimate stays strictly inside the camera
+                        // minimum and maxExposureTime, and the measured signal is still farther from
+                        // the target than the tolerance.
+                        flag = exposureTime > exposureTimeLimit.Min && exposureTime < maxExposureTime && Math.Abs(targetSignal - sampleSignal) > toleranceSignal;
                     }
-                    // The same stopwatch bounds the whole method, so a camera that stops
-                    // delivering frames ends both this wait and the outer loop.
-                    if (stopwatch.ElapsedMilliseconds > timeout)
-                    {
-                        break;
-                    }
-                }
-                // If no frame arrived before the timeout, the estimate stays as it was and flag
-                // keeps its previous value.
-                if (signals.Count > 0)
-                {
-                    //采样后排序取大头的50%计算平均值
-                    double sampleSignal = signals.AsParallel().OrderByDescending(i => i).Take((int)(signals.Count * 0.5)).Average(i => i);
-                    // Flooring at the tolerance keeps a dark or zero reading from dividing by zero
-                    // or making the exposure jump by a huge factor.
-                    sampleSignal = Math.Max(sampleSignal, toleranceSignal);
-                    // Signal is taken as proportional to exposure time. Example: with a target of
-                    // 3276 at 500 μs and a measured 1000, the next estimate is 3276 × 500 / 1000 =
-                    // 1638 μs.
-                    exposureTime = (float)(targetSignal * exposureTime / sampleSignal);
-                    // Another pass runs only while the estimate stays strictly inside the camera
-                    // minimum and maxExposureTime, and the measured signal is still farther from
-                    // the target than the tolerance.
-                    flag = exposureTime > exposureTimeLimit.Min && exposureTime < maxExposureTime && Math.Abs(targetSignal - sampleSignal) > toleranceSignal;
-                }
-            } while (flag && stopwatch.ElapsedMilliseconds < timeout);
+                } while (flag && stopwatch.ElapsedMilliseconds < timeout);
 
-            // The result is clamped to [camera minimum, maxExposureTime], even when the loop ended
-            // by timeout.
-            exposureTime = Math.Max(Math.Min(exposureTime, maxExposureTime), exposureTimeLimit.Min);
+                // The result is clamped to [camera minimum, maxExposureTime], even when the loop ended
+                // by timeout.
+                exposureTime = Math.Max(Math.Min(exposureTime, maxExposureTime), exposureTimeLimit.Min);
+            }
+            finally
+            {
+                // The trigger mode, the exposure and the frame rate read before the run are put
+                // back, also when a camera call in the run throws. The computed value is only
+                // returned through exposureTime and is not applied to the camera.
+                camera.StopGrab();
+                camera.SetTriggerMode(triggerMode.Value);
+                camera.SetExposureTime(exposureTimeLimit.Value);
+                camera.SetAcquisitionFrameRate(frameRate.Value);
+                stopwatch.Stop();
 
-            // The trigger mode, the exposure and the frame rate read before the run are put back.
-            // The computed value is only returned through exposureTime and is not applied to the
-            // camera.
-            camera.StopGrab();
-            camera.SetTriggerMode(triggerMode.Value);
-            camera.SetExposureTime(exposureTimeLimit.Value);
-            camera.SetAcquisitionFrameRate(frameRate.Value);
-            stopwatch.Stop();
-
-            // From here on, frames and grab/param events go to subscribers again.
-            calcAutoExposure = false;
+                // From here on, frames and grab/param events go to subscribers again.
+                calcAutoExposure = false;
+            }
             return true;
         }
         public bool SetReset()
@@ -504,9 +515,9 @@ namespace FS2XCameras
         public EnumWorkingMode GetWorkingMode()
         {
             EnumWorkingMode result = workingMode;
-            // If the connection type cannot be read, the cached mode is kept. Any non-Standalone
-            // type is resolved through the motor mode: Ionly maps to computer-cam, anything else
-            // to computer-scan.
+            // If the connection type or the motor mode cannot be read, the cached mode is kept.
+            // Any non-Standalone type is resolved through the motor mode: Ionly maps to
+            // computer-cam, anything else to computer-scan.
             var checkConnectionType = Task.Run(() => singlechip.ReadConnectionType()).GetAwaiter().GetResult();
             if (checkConnectionType.Success)
             {
@@ -517,7 +528,10 @@ namespace FS2XCameras
                 else
                 {
                     var checkMotorMode = Task.Run(() => singlechip.ReadMotorMode()).GetAwaiter().GetResult();
-                    result = checkMotorMode.Value == Singlechips.EnumMotorMode.Ionly ? EnumWorkingMode.CAM_COMPUTER_CAM : EnumWorkingMode.CAM_COMPUTER_SCAN;
+                    if (checkMotorMode.Success)
+                    {
+                        result = checkMotorMode.Value == Singlechips.EnumMotorMode.Ionly ? EnumWorkingMode.CAM_COMPUTER_CAM : EnumWorkingMode.CAM_COMPUTER_SCAN;
+                    }
                 }
             }
             // The value read here replaces the cached mode, which SetWorkingMode compares against.
@@ -692,8 +706,12 @@ namespace FS2XCameras
         }
         public float GetLaserDistance()//获取激光对焦距离
         {
-            // Value is read even when the read result is not successful.
-            return Task.Run(() => singlechip.ReadLaserDistance()).GetAwaiter().GetResult().Value;
+            var result = Task.Run(() => singlechip.ReadLaserDistance()).GetAwaiter().GetResult();
+            if (!result.Success)
+            {
+                throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.SEND_COMMAND_FAILED));
+            }
+            return result.Value;
         }
         /// <summary>
         /// 获取镜头参数支持

@@ -170,6 +170,26 @@ namespace FigSpec.Tests.FS2X
         }
 
         [Fact]
+        public void AutoExposure_WhenACameraReadFails_LeavesFramesAndEventsToSubscribers()
+        {
+            var camera = FS2XEnumerate.InitCamera(Info, EnumWorkingMode.CAM_COMPUTER_SCAN);
+            int frames = 0, started = 0;
+            camera.GrabedData += d => frames++;
+            camera.GrabStarted += () => started++;
+            try
+            {
+                // the camera isn't open yet, so its parameter reads fail
+                Assert.Throws<Exception>(() => camera.AutoExposure(out _));
+                camera.OpenCamera();
+                camera.StartGrab(50, 10, 1);
+                Assert.True(Wait(() => frames > 3));
+                Assert.Equal(1, started);
+                camera.StopGrab();
+            }
+            finally { camera.Dispose(); }
+        }
+
+        [Fact]
         public void WorkingMode_SetSendsToTheBoard_GetReadsIt()
         {
             var camera = Open(EnumWorkingMode.CAM_COMPUTER_CAM);
