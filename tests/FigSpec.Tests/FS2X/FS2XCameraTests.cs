@@ -16,8 +16,12 @@ namespace FigSpec.Tests.FS2X
     /// FS2X tests also use the Zenlano SDK stand-in's global state (as the collection "Cameras" does).
     /// </summary>
     [CollectionDefinition("SerialPorts", DisableParallelization = true)]
-    public class SerialPortsCollection
+    public class SerialPortsCollection : ICollectionFixture<SerialPortsCollection>
     {
+        // SerialPortHelper waits for replies on a pool thread and the port raises DataReceived on
+        // another: with the suite's parallel tests on 2 cores the pool must not starve, also when a
+        // serial test runs first in its process.
+        public SerialPortsCollection() => ThreadPool.SetMinThreads(16, 16);
     }
 
     /// <summary>

@@ -34,9 +34,6 @@ namespace FigSpec.Tests.PanTilt
             File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "PanTiltSettings.json"),
                 "{\"PanTiltList\":[{\"Address\":" + Address + ",\"PortName\":\"COM3\",\"PresetCollection\":[9],\"H_Speed\":{\"Speed\":12.0},\"V_Speed\":{\"Speed\":6.0}}]}");
             M.ConnectChange += (port, connected) => ConnectChanges.Enqueue((port, connected));
-            // SerialPortHelper waits for replies on a pool thread and the port raises DataReceived on
-            // another: with the suite's parallel tests on 2 cores the pool must not starve.
-            ThreadPool.SetMinThreads(16, 16);
             M.Init(Log, null, null);
             Heads = M.GetPanTiltList().Result;
             M.RefreshPanTilt(0);
