@@ -336,7 +336,6 @@ namespace FS2XCameras
 
                     if (!checkSendGrabParams)
                     {
-                        grabFlag = false;
                         throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.READ_DATA));
                     }
                     camera.SetAcquisitionFrameRate(frameRate);
@@ -351,7 +350,6 @@ namespace FS2XCameras
                     if (!checkSendStartStop || !checkSendStartMeasure)
                     {
                         camera.StopGrab();
-                        grabFlag = false;
                         throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.SEND_COMMAND_FAILED));
                     }
                 }
