@@ -1,5 +1,5 @@
 // Stand-in for the AForge.Video namespace: the frame event data and the reason a capture ends,
-// as PreviewCameras (003) uses them.
+// as PreviewCameras uses them.
 using System;
 using System.Drawing;
 

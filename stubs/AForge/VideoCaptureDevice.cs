@@ -1,5 +1,5 @@
 // Stand-in for AForge.Video.DirectShow (DirectShow capture devices, Windows only), written from
-// the calls of PreviewCameras (003). It enumerates two virtual video input devices; a started
+// the calls of PreviewCameras. It enumerates two virtual video input devices; a started
 // device raises NewFrame on its own thread with real 24-bit Bitmaps of the selected resolution,
 // a moving pattern whose brightness follows the exposure value.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in of the frame grabber SDK (namespace DALSA.SaperaLT.SapClassBasic) with only the members the
-// CameraLink driver (004, RalsavelCameraLinkExtern) calls. One server "Grabber_1" with one acquisition
+// CameraLink driver (RalsavelCameraLinkExtern) calls. One server "Grabber_1" with one acquisition
 // resource "CameraLink Full Mono #1". The acquisition reads its buffer size and bit depth from the .ccf file
 // (an INI file, section [Acquisition]); the buffer holds 2 bytes per pixel. While grabbing, the transfer
 // fills the buffer with a frame of the camera as it is set (its registers read through CameraLinkCmd.dll,

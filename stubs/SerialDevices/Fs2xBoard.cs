@@ -1,4 +1,4 @@
-// Stand-in for the FS2X controller board, the protocol of 006_FS2XCameras' Singlechips.Cmds:
+// Stand-in for the FS2X controller board, the protocol of FS2XCameras' Singlechips.Cmds:
 // frames AA cmd n data[n] sum (sum = bytes 1..n+2 mod 256, data little-endian), replies with the
 // same cmd and a fixed length per command. It holds one instrument: identity, the wavelength block
 // of its VNIR sensor (serial number from FIGSPEC_SENSOR_SN, as the Zenlano SDK stand-in reports),

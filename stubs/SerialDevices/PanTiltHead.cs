@@ -1,5 +1,5 @@
 // Stand-in for the pan-tilt head: 7-byte Pelco-D frames FF addr cmd1 cmd2 data1 data2 sum
-// (sum = bytes 1..5 mod 256), the layout of 007_PanTilt's PanTilt.Cmds. It answers the pan query
+// (sum = bytes 1..5 mod 256), the layout of PanTilt's PanTilt.Cmds. It answers the pan query
 // (00 51 -> 00 59 H L, hundredths of a degree), echoes every command it accepts and ignores the
 // rest: direction move 00 bits(Up 08 Down 10 Left 04 Right 02) panSpeed tiltSpeed (0.6°/s a step;
 // no bits = stop), presets 00 03/05/07 00 n (set/remove/call), preset speed 00 63 speed n,

@@ -1,4 +1,4 @@
-// Stand-in for the web API server that 002_WebAPI calls (accounts, verification codes, profile,
+// Stand-in for the web API server that WebAPI calls (accounts, verification codes, profile,
 // updates, feedback, devices and their settings, upload signatures), and for the file host the
 // uploads go to. An HttpListener on 127.0.0.1 keeps everything in memory for the run.
 //   dotnet WebApiServer.dll PORT OUTBOX_DIR

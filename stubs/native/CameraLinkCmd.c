@@ -1,4 +1,4 @@
-/* Stand-in of CameraLinkCmd.dll, the serial command library of the CameraLink camera (004,
+/* Stand-in of CameraLinkCmd.dll, the serial command library of the CameraLink camera (Cameras/RalsavelCameraLink,
  * RalsavelCameraCmd). Only the CamL_ functions the driver calls. It keeps the camera's registers (ROI,
  * exposure and its read mode, gain, frame rate, trigger, flips, auto exposure, denoise) in one camera
  * that answers on any serial port at 115200 baud, and adjusts or ignores values out of range as the

@@ -1,4 +1,4 @@
-/* Stand-in of the Zenlano camera SDK (ZenlanoCam.dll, declared in 005's ZenlanoCamSdk): the functions
+/* Stand-in of the Zenlano camera SDK (ZenlanoCam.dll, declared in Cameras/Zenlano's ZenlanoCamSdk): the functions
  * the driver calls. It lists one USB3 camera whose serial number is the hex number in the environment
  * variable FIGSPEC_SENSOR_SN (set by stubs/run.sh; the FS2X board stand-in reports the same one), keeps
  * its registers (ROI in sensor pixels, binning, exposure, gain, frame rate, trigger, flips, AGC, the eight
