@@ -148,7 +148,6 @@ namespace WebAPI
                     request.Headers.Add("X-Device", device_Code.ToString());
 
                 response = (HttpWebResponse)request.GetResponse();
-                int StatusCode = (int)((HttpWebResponse)response).StatusCode;
                 stream = response.GetResponseStream();
                 streamReader = new StreamReader(stream, encoding);
                 result = streamReader.ReadToEnd().Trim();
@@ -190,8 +189,7 @@ namespace WebAPI
             // Redirects are not followed, so a 3xx reaches HttpExceptionHandling as error 300.
             request.AllowAutoRedirect = false;
 
-            string contentType = "application/json";
-            request.ContentType = contentType;
+            request.ContentType = "application/json";
             request.Headers.Add("Authorization", authorization_token);
             request.Headers.Add("X-Device-Type", platform + "," + lang);
             if (origin != null)
@@ -252,8 +250,7 @@ namespace WebAPI
             request.Timeout = 25000;
             request.AllowAutoRedirect = false;
 
-            string contentType = "application/json";
-            request.ContentType = contentType;
+            request.ContentType = "application/json";
             request.Headers.Add("Authorization", authorization_token);
             request.Headers.Add("X-Device-Type", platform + "," + lang);
             if (origin != null)
@@ -321,7 +318,7 @@ namespace WebAPI
                     { new ByteArrayContent(Encoding.UTF8.GetBytes(callback)), "\"callback\"" },
                     { new ByteArrayContent(Encoding.UTF8.GetBytes("200")), "\"Success_action_status\"" },  //成功后返回状态200
                     { new ByteArrayContent(Encoding.UTF8.GetBytes(signature)), "\"Signature\"" },
-                    { fileStreamContent, "\"file\"" , "\"" + "" + Path.GetFileName(Path.Combine(filePath, filename)) + "" + "\"" }
+                    { fileStreamContent, "\"file\"" , "\"" + Path.GetFileName(Path.Combine(filePath, filename)) + "\"" }
                 };
                 // Some servers reject a quoted boundary, so the quotes are stripped after the
                 // content is built.
@@ -397,8 +394,8 @@ namespace WebAPI
             WebResponse response = null;
             try
             {
-                var httpWebRequest = new Uri(url);
-                WebRequest request = WebRequest.Create(httpWebRequest);
+                var uri = new Uri(url);
+                WebRequest request = WebRequest.Create(uri);
                 response = request.GetResponse();
                 stream = response.GetResponseStream();
             }
@@ -422,8 +419,8 @@ namespace WebAPI
             WebResponse response = null;
             try
             {
-                var httpWebRequest = new Uri(url);
-                WebRequest request = WebRequest.Create(httpWebRequest);
+                var uri = new Uri(url);
+                WebRequest request = WebRequest.Create(uri);
                 response = request.GetResponse();
                 Stream stream = response.GetResponseStream();
                 memoryStream = new MemoryStream();
@@ -486,11 +483,11 @@ namespace WebAPI
         private static void HttpExceptionHandling(Exception ex, ref string result)
         {
             string httpExceptionStr = ex.Message;
-            int etrIndex = httpExceptionStr.IndexOf("(");
-            int ertIndex = httpExceptionStr.IndexOf(")");
-            if (etrIndex > 0 && ertIndex > 0)
+            int openIndex = httpExceptionStr.IndexOf("(");
+            int closeIndex = httpExceptionStr.IndexOf(")");
+            if (openIndex > 0 && closeIndex > 0)
             {
-                httpExceptionStr = httpExceptionStr.Substring(etrIndex + 1, (ertIndex - (etrIndex + 1)));
+                httpExceptionStr = httpExceptionStr.Substring(openIndex + 1, (closeIndex - (openIndex + 1)));
                 int httpErrorCode;
                 if (int.TryParse(httpExceptionStr, out httpErrorCode))
                 {
@@ -533,8 +530,7 @@ namespace WebAPI
             {
                 // Image.FromStream needs the stream to stay open for the bitmap's lifetime, so the
                 // stream is not closed here.
-                Bitmap bitmap = (Bitmap)Image.FromStream(stream);
-                return bitmap;
+                return (Bitmap)Image.FromStream(stream);
             }
             return null;
         }
