@@ -216,8 +216,7 @@ namespace WebAPI
         public static string Delete(string url, string data)
         {
             url = GlobalApi.ServerUrl + "api/" + url;
-            var result = HttpTool.Delete(url, data, GlobalApi.Platform, MultiLanguage.GetStrLanguage(), GlobalApi.UserToken, GlobalApi.Origin);
-            return result;
+            return HttpTool.Delete(url, data, GlobalApi.Platform, MultiLanguage.GetStrLanguage(), GlobalApi.UserToken, GlobalApi.Origin);
         }
 
         public static void Delete(string url, string data, Action<string> action)
@@ -306,8 +305,7 @@ namespace WebAPI
         public static string Get(string url, List<string> qWhere, string qOrderby, out string data)
         {
             data = string.Empty;
-            string sendData = string.Empty;
-            BulidQuery(out sendData, qWhere, qOrderby);
+            BulidQuery(out string sendData, qWhere, qOrderby);
 
             url = GlobalApi.ServerUrl + "api/" + url;
             var result = HttpTool.Get(url, sendData, GlobalApi.Platform, MultiLanguage.GetStrLanguage(), GlobalApi.UserToken, GlobalApi.Origin);
@@ -316,7 +314,7 @@ namespace WebAPI
             if (string.IsNullOrEmpty(result))
             {
                 if (obj.Property("data") != null
-                    && ((JToken)obj).SelectToken("data.['count']") != null)
+                    && obj.SelectToken("data.['count']") != null)
                 {
                     // result is already known to be empty here, so count always comes from
                     // data.count.
@@ -343,8 +341,7 @@ namespace WebAPI
         public static string Get(string url, List<string> qWhere, out string data)
         {
             data = string.Empty;
-            string sendData = string.Empty;
-            BulidQuery(out sendData, qWhere);
+            BulidQuery(out string sendData, qWhere);
 
             url = GlobalApi.ServerUrl + "api/" + url;
             var result = HttpTool.Get(url, sendData, GlobalApi.Platform, MultiLanguage.GetStrLanguage(), GlobalApi.UserToken, GlobalApi.Origin);
@@ -353,7 +350,7 @@ namespace WebAPI
             if (string.IsNullOrEmpty(result))
             {
                 if (obj.Property("data") != null 
-                    && ((JToken)obj).SelectToken("data.['count']") != null)
+                    && obj.SelectToken("data.['count']") != null)
                 {
                     var count = string.IsNullOrEmpty(result) ? Convert.ToInt32(obj["data"]["count"]) : 0;
                     data = count > 0 ? obj["data"]["data"].ToString() : null;
@@ -370,8 +367,7 @@ namespace WebAPI
 
         public static void Get(string url, List<string> qWhere, Action<string,string> action, string qOrderBy =null)
         {
-            string sendData = string.Empty;
-            BulidQuery(out sendData, qWhere, qOrderBy);
+            BulidQuery(out string sendData, qWhere, qOrderBy);
 
             url = GlobalApi.ServerUrl + "api/" + url;
             HttpCommon.HttpGetAsync(url, sendData,
@@ -405,8 +401,7 @@ namespace WebAPI
         /// </summary>
         public static void Get(string url, List<string> qWhere, Action<string, int, string> action, string qOrderBy = null, bool isShowLoadingForm = true)
         {
-            string sendData = string.Empty;
-            BulidQuery(out sendData, qWhere, qOrderBy);
+            BulidQuery(out string sendData, qWhere, qOrderBy);
 
             url = GlobalApi.ServerUrl + "api/" + url;
             HttpCommon.HttpGetAsync(url, sendData,
@@ -427,7 +422,7 @@ namespace WebAPI
                             if (string.IsNullOrEmpty(result))
                             {
                                 if (obj.Property("data") != null
-                                    && ((JToken)obj).SelectToken("data.['count']") != null)
+                                    && obj.SelectToken("data.['count']") != null)
                                 {
                                     count = string.IsNullOrEmpty(result) ? Convert.ToInt32(obj["data"]["count"]) : 0;
                                     resultstr = count > 0 ? obj["data"]["data"].ToString() : null;
