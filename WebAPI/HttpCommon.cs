@@ -23,8 +23,7 @@ namespace WebAPI
             var result = "";
             try
             {
-                var encodeUsed = encode ?? Encoding.UTF8;
-                var client = new WebClient { Encoding = encodeUsed };
+                var client = new WebClient { Encoding = encode ?? Encoding.UTF8 };
                 result = client.DownloadString(url);
             }
             catch (Exception ex)
