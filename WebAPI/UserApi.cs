@@ -25,9 +25,8 @@ namespace WebAPI
                 {"account", account},
                 {"password", password}
             };
-            string postdata = postData.ToString();
 
-            string result = HttpResultHelper.Post("login", postdata, out string data);
+            string result = HttpResultHelper.Post("login", postData.ToString(), out string data);
             if (string.IsNullOrEmpty(result))
             {
                 // Missing or extra members are ignored so that server-side field changes do not
@@ -61,8 +60,7 @@ namespace WebAPI
             // The phone number is concatenated without encoding, so the caller must pass a
             // query-safe value.
             string parameters = "phone=" + phone;
-            string result = HttpResultHelper.Get("sms/register", parameters);
-            return result;
+            return HttpResultHelper.Get("sms/register", parameters);
         }
 
         /// <summary>
@@ -74,8 +72,7 @@ namespace WebAPI
             // Neither value is URL-encoded here. Per the note, the caller must encodeURIComponent
             // them first, or a '&' or '=' in the URL breaks the query.
             string parameters = "mail=" + mail_url + "&_sign=" + applyName; //需encodeURIComponent编码
-            string result = HttpResultHelper.Get("mail/register", parameters);
-            return result;
+            return HttpResultHelper.Get("mail/register", parameters);
         }
         #endregion
 
@@ -88,8 +85,7 @@ namespace WebAPI
         public static string GetSmsVerificationCodeForResetPassword(string phone)
         {
             string parameters = "phone=" + phone;
-            string result = HttpResultHelper.Get("sms/resetPassword", parameters);
-            return result;
+            return HttpResultHelper.Get("sms/resetPassword", parameters);
         }
         /// <summary>
         /// Get Mail verification code for reset password
@@ -99,8 +95,7 @@ namespace WebAPI
         {
             // Same rule as the register variant: the caller encodes mail_url and applyName.
             string parameters = "mail=" + mail_url + "&_sign=" + applyName; //需encodeURIComponent编码
-            string result = HttpResultHelper.Get("mail/resetPassword", parameters);
-            return result;
+            return HttpResultHelper.Get("mail/resetPassword", parameters);
         }
 
         /// <summary>
@@ -113,8 +108,7 @@ namespace WebAPI
             string parameters = "phone=" + phone;
             // This uses the same endpoint as GetSmsVerificationCodeForResetPassword, so the two
             // are interchangeable.
-            string result = HttpResultHelper.Get("sms/resetPassword", parameters);
-            return result;
+            return HttpResultHelper.Get("sms/resetPassword", parameters);
         }
         #endregion
 
@@ -142,10 +136,8 @@ namespace WebAPI
                                     {"head_url", head_url},
                                     {"invitation_uid", invitation_uid}
                                 };
-            string postdata = postData.ToString();
 
-            string result = HttpResultHelper.Post("register", postdata);
-            return result;
+            return HttpResultHelper.Post("register", postData.ToString());
         }
         #endregion
 
@@ -168,11 +160,9 @@ namespace WebAPI
                                        {"password", password},
                                        {"password_confirmation", password_confirmation}
                                    };
-            string postdata = postData.ToString();
 
             // Password resets use PUT, not POST.
-            string result = HttpResultHelper.Put("profile/resetPasswordByPhone", postdata);
-            return result;
+            return HttpResultHelper.Put("profile/resetPasswordByPhone", postData.ToString());
         }
 
         /// <summary>
@@ -192,10 +182,8 @@ namespace WebAPI
                                        {"password", password},
                                        {"password_confirmation", password_confirmation}
                                    };
-            string postdata = postData.ToString();
 
-            string result = HttpResultHelper.Put("profile/resetPasswordByEmail", postdata);
-            return result;
+            return HttpResultHelper.Put("profile/resetPasswordByEmail", postData.ToString());
         }
         #endregion
 
@@ -211,7 +199,7 @@ namespace WebAPI
             // As with login, user is an empty User, not null, when the request fails.
             user = new User();
             // Get has already passed the reply through ResultHandle: an empty result means success.
-            string result = HttpResultHelper.Get("profile", (List<string>)null, out string data);
+            string result = HttpResultHelper.Get("profile", null, out string data);
 
             if (string.IsNullOrEmpty(result))
             {
@@ -239,10 +227,8 @@ namespace WebAPI
                                        {"name", name},
                                        {"invitation_uid", invitation_uid}
                                    };
-            string postdata = postData.ToString();
 
-            string result = HttpResultHelper.Put("profile", postdata);
-            return result;
+            return HttpResultHelper.Put("profile", postData.ToString());
         }
 
         /// <summary>
@@ -253,16 +239,14 @@ namespace WebAPI
         {
             // The values are concatenated unencoded, as in the other mail requests.
             string parameters = "mail=" + email + "&_sign=" + applyName;
-            string result = HttpResultHelper.Get("mail/resetEmail", parameters);
-            return result;
+            return HttpResultHelper.Get("mail/resetEmail", parameters);
         }
 
         public static string GetSmsVerificationCodeForBindPhone(string phone)
         {
             string parameters = "phone=" + phone;
             // Per the note, this behaves like sms/register.
-            string result = HttpResultHelper.Get("sms/bindPhone", parameters); //同sms/register接口
-            return result;
+            return HttpResultHelper.Get("sms/bindPhone", parameters); //同sms/register接口
         }
 
         /// <summary>
@@ -278,8 +262,7 @@ namespace WebAPI
                                        {"email", email},
                                        {"verify_code", verify_code}
                                    };
-            string result = HttpResultHelper.Put("profile/email", postData.ToString());
-            return result;
+            return HttpResultHelper.Put("profile/email", postData.ToString());
         }
 
         /// <summary>
@@ -294,10 +277,8 @@ namespace WebAPI
                                        {"phone", phone},
                                        {"verify_code", verify_code}
                                    };
-            string postdata = postData.ToString();
 
-            string result = HttpResultHelper.Put("profile/bindPhone", postdata);
-            return result;
+            return HttpResultHelper.Put("profile/bindPhone", postData.ToString());
         }
 
         #endregion
