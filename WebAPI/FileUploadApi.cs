@@ -26,8 +26,7 @@ namespace WebAPI
             // A null parameter list means the request goes out with no query arguments. The
             // signature JSON comes back through data, and the return value carries the error
             // result.
-            var result = HttpResultHelper.Get("file_signature", (List<string>)null, out data);
-            return result;
+            return HttpResultHelper.Get("file_signature", null, out data);
         }
 
         /// <summary>
@@ -38,8 +37,7 @@ namespace WebAPI
         {
             // The arguments are the fields returned by GetAlibabaCloudInfo. The object key is
             // formed as dir + filename, so dir needs its own trailing separator.
-            var result = await HttpResultHelper.UploadFileToAliyun(filePath, filename, policy, accessId, signature, callback, host, dir);
-            return result;
+            return await HttpResultHelper.UploadFileToAliyun(filePath, filename, policy, accessId, signature, callback, host, dir);
         }
     }
 }
