@@ -122,8 +122,7 @@ namespace WebAPI
                                            {"value", JsonConvert.SerializeObject(deviceSetting)}
                                    };
 
-            string result = HttpResultHelper.Post("pms/device_setting/store", postData.ToString());
-            return result;
+            return HttpResultHelper.Post("pms/device_setting/store", postData.ToString());
         }
         #endregion
     }
