@@ -286,14 +286,14 @@ namespace FigSpecCamHelper
                         //第一次直接赋值
                         if (CameraParamsSetting.LineZone == null || CameraParamsSetting.LineZone.AllZoneEnable)
                         {
-                            CameraParamsSetting.LineZone = new LineZone { Size = (float)CameraParamsSetting.Samples.Value };
+                            CameraParamsSetting.LineZone = new LineZone { Size = CameraParamsSetting.Samples.Value };
                         }
                         else if (CameraParamsSetting.LineZone.Size > CameraParamsSetting.Samples.Value)
                         {
                             CameraParamsSetting.LineZone = new LineZone
                             {
                                 AllZoneEnable = CameraParamsSetting.LineZone.AllZoneEnable,
-                                Size = (float)CameraParamsSetting.Samples.Value
+                                Size = CameraParamsSetting.Samples.Value
                             };
                         }
 
