@@ -30,14 +30,14 @@ namespace FS2XCameras
                 var ret = Task.Run(() => singlechip.Open(port)).GetAwaiter().GetResult();
                 if (ret)
                 {
-                    var rett = Task.Run(() => singlechip.ReadWaveLength()).GetAwaiter().GetResult();
+                    var waveLength = Task.Run(() => singlechip.ReadWaveLength()).GetAwaiter().GetResult();
                     // Boards lacking wavelength or motor support are skipped, as are boards whose
                     // wavelength read fails.
-                    if (singlechip.Info.EnableWavelength && singlechip.Info.EnableMotor && rett.Success)
+                    if (singlechip.Info.EnableWavelength && singlechip.Info.EnableMotor && waveLength.Success)
                     {
-                        // If the sensor type code has no matching name, the parse fails and t
+                        // If the sensor type code has no matching name, the parse fails and sensorType
                         // keeps its default value.
-                        Enum.TryParse(rett.Value.SensorType.ToString(), out Cameras.EnumSensorType t);
+                        Enum.TryParse(waveLength.Value.SensorType.ToString(), out Cameras.EnumSensorType sensorType);
                         infos.Add(new FS2XCameraInfo
                         {
                             DeviceCode = singlechip.Info.DeviceCode,
@@ -46,9 +46,9 @@ namespace FS2XCameras
                             InstrumentSN = singlechip.Info.SerialNumber,
                             SoftwareVersion = singlechip.Info.SoftwareVersion,
                             HardwareVersion = singlechip.Info.HardwareVersion,
-                            SensorSN = CmdHelper.Bytes2String(rett.Value.SensorSN),
-                            SensorType = t,
-                            PixelSize = rett.Value.PixelSize,
+                            SensorSN = CmdHelper.Bytes2String(waveLength.Value.SensorSN),
+                            SensorType = sensorType,
+                            PixelSize = waveLength.Value.PixelSize,
                         });
                     }
                     // The same Singlechip is reused for every port, so it is closed before the
@@ -82,25 +82,25 @@ namespace FS2XCameras
                 }
 
                 //2.读取波长，电机，相机信息
-                var rett = Task.Run(() => singlechip.ReadWaveLength()).GetAwaiter().GetResult();
-                if (!rett.Success)
+                var waveLength = Task.Run(() => singlechip.ReadWaveLength()).GetAwaiter().GetResult();
+                if (!waveLength.Success)
                 {
                     throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.READ_WAVELENGTH_ERROR));
                 }
 
-                var retc = Task.Run(() => singlechip.ReadCaliberInfo()).GetAwaiter().GetResult();
-                if (!retc.Success)
+                var caliberInfo = Task.Run(() => singlechip.ReadCaliberInfo()).GetAwaiter().GetResult();
+                if (!caliberInfo.Success)
                 {
                     throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.READ_CALIBERINFO_ERROR));
                 }
                 // Calibration values are written into the caller's info object, so the caller sees
                 // them after this returns.
-                info.MaxSpeed = retc.Value.Motor_MaxSpeed;  //读取电机最大转速
-                info.Pitch = retc.Value.Pitch;  //读取光栅螺距
-                info.PixelSize = rett.Value.PixelSize;  //相机像素大小
-                info.SensorSN = CmdHelper.Bytes2String(rett.Value.SensorSN);  //相机序列号
-                Enum.TryParse(rett.Value.SensorType.ToString(), out Cameras.EnumSensorType t);
-                info.SensorType = t; //相机类型编码
+                info.MaxSpeed = caliberInfo.Value.Motor_MaxSpeed;  //读取电机最大转速
+                info.Pitch = caliberInfo.Value.Pitch;  //读取光栅螺距
+                info.PixelSize = waveLength.Value.PixelSize;  //相机像素大小
+                info.SensorSN = CmdHelper.Bytes2String(waveLength.Value.SensorSN);  //相机序列号
+                Enum.TryParse(waveLength.Value.SensorType.ToString(), out Cameras.EnumSensorType sensorType);
+                info.SensorType = sensorType; //相机类型编码
 
 
                 // The camera lookup uses these fields, so they must be filled before the search
@@ -111,46 +111,46 @@ namespace FS2XCameras
                     InternalSN = singlechip.Info.InternalNumber,    //电路板序列号
                     InstrumentSN = singlechip.Info.SerialNumber,    //仪器序列号
                     SensorSN = info.SensorSN,                       //相机序列号
-                    Coefficients = new float[] { rett.Value.E, rett.Value.D, rett.Value.C, rett.Value.B, rett.Value.A },           //波长校正系数
+                    Coefficients = new float[] { waveLength.Value.E, waveLength.Value.D, waveLength.Value.C, waveLength.Value.B, waveLength.Value.A },           //波长校正系数
                     SoftwareVersion = singlechip.Info.SoftwareVersion,  //软件版本
                     HardwareVersion = singlechip.Info.HardwareVersion,  //电路板硬件版本
-                    Wavelengths = rett.Value.Wavelengths,               //波长数组
-                    Pixels = rett.Value.Pixels,                         //像素
+                    Wavelengths = waveLength.Value.Wavelengths,               //波长数组
+                    Pixels = waveLength.Value.Pixels,                         //像素
                     DisplayModel = singlechip.Info.DisplayModel,        //整机型号
-                    Bands = rett.Value.Bands,                           //波段数
-                    Binning = rett.Value.Binning,                       //合并波段数
+                    Bands = waveLength.Value.Bands,                           //波段数
+                    Binning = waveLength.Value.Binning,                       //合并波段数
                     CreateTime = DateTime.Now,          //创建时间
                     Description = string.Empty,         //描述
                     IsNeutral = singlechip.Info.IsNeutral,      //是否中性包装
                     IsPrototype = singlechip.Info.IsPrototype,  //原形机
-                    BandNumber = (int)rett.Value.BandNumber,    //波段号
-                    BandStart = (int)rett.Value.BandStart,      //起始波段
-                    PixelSize = rett.Value.PixelSize,           //像素大小
-                    ReverseX = rett.Value.ReverseX == 1,        //x轴翻转坐标
-                    ReverseY = rett.Value.ReverseY == 1,        //y轴翻转坐标
-                    SensorType = t, //相机类型编码
+                    BandNumber = (int)waveLength.Value.BandNumber,    //波段号
+                    BandStart = (int)waveLength.Value.BandStart,      //起始波段
+                    PixelSize = waveLength.Value.PixelSize,           //像素大小
+                    ReverseX = waveLength.Value.ReverseX == 1,        //x轴翻转坐标
+                    ReverseY = waveLength.Value.ReverseY == 1,        //y轴翻转坐标
+                    SensorType = sensorType, //相机类型编码
                 };
 
                 // With no mode given, the mode is read from the board: standalone connection wins,
                 // otherwise the motor mode picks camera or scan.
                 if (workingMode == null)
                 {
-                    var r = Task.Run(() => singlechip.ReadConnectionType()).GetAwaiter().GetResult();
-                    if (!r.Success)
+                    var checkConnectionType = Task.Run(() => singlechip.ReadConnectionType()).GetAwaiter().GetResult();
+                    if (!checkConnectionType.Success)
                     {
                         throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.READ_CONNECTIONTYPE_ERROR));
                     }
 
-                    var rr = Task.Run(() => singlechip.ReadMotorMode()).GetAwaiter().GetResult();
-                    if (!rr.Success)
+                    var checkMotorMode = Task.Run(() => singlechip.ReadMotorMode()).GetAwaiter().GetResult();
+                    if (!checkMotorMode.Success)
                     {
                         // A failed motor-mode read reports the same error code as a failed
                         // connection-type read.
                         throw new Exception(Cameras.ResultErrorMessage.Invoke(Cameras.EnumResultErrorCode.READ_CONNECTIONTYPE_ERROR));
                     }
 
-                    workingMode = r.Value == EnumConnectionType.Standalone ? EnumWorkingMode.CAM_STANDALONE :
-                                    rr.Value == EnumMotorMode.Auto ? EnumWorkingMode.CAM_COMPUTER_CAM : EnumWorkingMode.CAM_COMPUTER_SCAN;
+                    workingMode = checkConnectionType.Value == EnumConnectionType.Standalone ? EnumWorkingMode.CAM_STANDALONE :
+                                    checkMotorMode.Value == EnumMotorMode.Auto ? EnumWorkingMode.CAM_COMPUTER_CAM : EnumWorkingMode.CAM_COMPUTER_SCAN;
                 }
                 else
                 {
