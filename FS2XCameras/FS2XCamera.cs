@@ -184,7 +184,7 @@ namespace FS2XCameras
             ushort[] results = new ushort[grabData.Samples];
             fixed (byte* pValues = grabData.Values)
             {
-                ushort[] pTmp = new ushort[grabData.Bands];
+                ushort[] bandValues = new ushort[grabData.Bands];
                 if (grabData.PixelFormat == EnumPixelFormat.Octet)
                 {
                     for (int i = 0; i < grabData.Samples; i++)
@@ -192,9 +192,9 @@ namespace FS2XCameras
                         for (int j = 0; j < grabData.Bands; j++)
                         {
                             // In Octet format each byte is one value.
-                            pTmp[j] = *(pValues + i + j * grabData.Samples);
+                            bandValues[j] = *(pValues + i + j * grabData.Samples);
                         }
-                        results[i] = pTmp.Max();
+                        results[i] = bandValues.Max();
                     }
                 }
                 else
@@ -205,9 +205,9 @@ namespace FS2XCameras
                         {
                             // For non-Octet formats the buffer is read as 16-bit values, so Values
                             // must hold Samples × Bands × 2 bytes.
-                            pTmp[j] = *((ushort*)pValues + i + j * grabData.Samples);
+                            bandValues[j] = *((ushort*)pValues + i + j * grabData.Samples);
                         }
-                        results[i] = pTmp.Max();
+                        results[i] = bandValues.Max();
                     }
                 }
             }
