@@ -424,7 +424,7 @@ namespace FS2XCameras
                 //关闭触发，开始采集
                 camera.SetTriggerMode(EnumTriggerMode.TriggerModeOff);
                 camera.StartGrab();
-                bool flag = false;
+                bool adjustAgain = false;
                 // Each pass applies the current estimate, then samples at the highest frame rate the
                 // camera reports, so a pass costs little time at short exposures.
                 do
@@ -462,7 +462,7 @@ namespace FS2XCameras
                             break;
                         }
                     }
-                    // If no frame arrived before the timeout, the estimate stays as it was and flag
+                    // If no frame arrived before the timeout, the estimate stays as it was and adjustAgain
                     // keeps its previous value.
                     if (signals.Count > 0)
                     {
@@ -478,9 +478,9 @@ namespace FS2XCameras
                         // Another pass runs only while the estimate stays strictly inside the camera
                         // minimum and maxExposureTime, and the measured signal is still farther from
                         // the target than the tolerance.
-                        flag = exposureTime > exposureTimeLimit.Min && exposureTime < maxExposureTime && Math.Abs(targetSignal - sampleSignal) > toleranceSignal;
+                        adjustAgain = exposureTime > exposureTimeLimit.Min && exposureTime < maxExposureTime && Math.Abs(targetSignal - sampleSignal) > toleranceSignal;
                     }
-                } while (flag && stopwatch.ElapsedMilliseconds < timeout);
+                } while (adjustAgain && stopwatch.ElapsedMilliseconds < timeout);
 
                 // The result is clamped to [camera minimum, maxExposureTime], even when the loop ended
                 // by timeout.
