@@ -225,7 +225,6 @@ namespace FS2XCameras
             Info.ConnectionMethod = camera.Info.ConnectionMethod;
             Info.SensorSN = camera.Info.SensorSN;
             Info.SensorType = camera.Info.SensorType;
-            Info.ConnectionMethod = camera.Info.ConnectionMethod;
             this.Info = Info;
 
             #region 转发相机事件
