@@ -51,7 +51,7 @@ namespace PanTilt.Core
         /// <summary>
         /// 角度回传数据队列
         /// </summary>
-        private ConcurrentQueue<object> ConcurrentQueue = new ConcurrentQueue<object>();
+        private ConcurrentQueue<object> angleReturnQueue = new ConcurrentQueue<object>();
         /// <summary>
         /// 发送命令锁
         /// </summary>
@@ -294,9 +294,9 @@ namespace PanTilt.Core
             {
                 var ListenPresetPositionStatus = new ListenPresetPositionStatusReturnFeedback();//监听：向控制器发送查询命令后，控制器反馈的预置点状态
                 var ListenAngle = new ListenAngleReturnFeedback();//监听：控制器对应开启反馈状态后，控制器周期发送的角度信息
-                if (ListenAngle.CheckAndHandle(olock, buf,out BaseAngleInfo angleInfo) && ConcurrentQueue.Count < 100)
+                if (ListenAngle.CheckAndHandle(olock, buf,out BaseAngleInfo angleInfo) && angleReturnQueue.Count < 100)
                 {
-                    ConcurrentQueue.Enqueue(angleInfo);
+                    angleReturnQueue.Enqueue(angleInfo);
                 }
                 ListenPresetPositionStatus.CheckAndHandle(olock, buf, out PresetPositionStatusReturnFeedbackInfo presetPositionStatusReturnFeedbackInfo);
             };
@@ -487,16 +487,16 @@ namespace PanTilt.Core
         /// <returns></returns>
         public async Task<bool> MoveInDirection(EnumDirection enumDirection)
         {
-            SendMoveWithSpeed sendMoveToAngle = new SendMoveWithSpeed(new MoveWithSpeed
+            SendMoveWithSpeed sendMoveWithSpeed = new SendMoveWithSpeed(new MoveWithSpeed
             {
                 Direction = enumDirection, H_Speed = CurrentPanTiltInfo.HSpeedInfo.Speed, V_Speed = CurrentPanTiltInfo.VSpeedInfo.Speed
             });
-            return (await SendCmdThreadSafe(sendMoveToAngle, 2000)).Success;
+            return (await SendCmdThreadSafe(sendMoveWithSpeed, 2000)).Success;
         }
         public async Task<bool> MoveInDirection(MoveWithSpeed moveWithSpeed)
         {
-            SendMoveWithSpeed sendMoveToAngle = new SendMoveWithSpeed(moveWithSpeed);
-            return (await SendCmdThreadSafe(sendMoveToAngle, 2000)).Success;
+            SendMoveWithSpeed sendMoveWithSpeed = new SendMoveWithSpeed(moveWithSpeed);
+            return (await SendCmdThreadSafe(sendMoveWithSpeed, 2000)).Success;
         }
 
         /// <summary>
@@ -540,14 +540,14 @@ namespace PanTilt.Core
                  //先开角度反馈
                  await OpenAngleReturn(true);
                  // Frames queued before this move don't count.
-                 ConcurrentQueue.Clear();
+                 angleReturnQueue.Clear();
                  bool ret1 = await SetHAngle(0);
                  (byte, byte) hByte = AngleHelper.ConvertUnsignedAngleToBytes(0);
                  using (CancellationTokenSource cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(20)))
                  {
                      while (!cancellationTokenSource.IsCancellationRequested)
                      {
-                         if (ConcurrentQueue.TryDequeue(out object response) && response != null)
+                         if (angleReturnQueue.TryDequeue(out object response) && response != null)
                          {
                              if (response is BaseAngleInfo angleInfo && angleInfo.H_AngleByte == hByte.Item1 && angleInfo.L_AngleByte == hByte.Item2)
                              {
