@@ -51,7 +51,7 @@ namespace PanTilt.Cmds
                 byte ReturnType = buf[3];
                 BaseAngleInfo baseAngleInfo = new BaseAngleInfo();
                 #region 开启设备角度回传反馈状态后的角度信息回传
-                if (ReturnType == 0x02)
+                if (ReturnType == (byte)EnumAngleReturnType.HorizontalAngle)
                 {
                     baseAngleInfo.EnumAngleType = EnumBaseAngleType.Horizontal;
                     baseAngleInfo.H_AngleByte = buf[4];

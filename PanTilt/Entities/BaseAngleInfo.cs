@@ -48,7 +48,7 @@ namespace PanTilt.Entities
         {
             // A value of 0 means horizontal, and any other value is checked against the vertical
             // range.
-            if ((int)EnumAngleType == 0)
+            if (EnumAngleType == EnumBaseAngleType.Horizontal)
             {
                 return AngleHelper.HAngleVerify(Angle);
             }

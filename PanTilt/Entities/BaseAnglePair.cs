@@ -49,7 +49,7 @@ namespace PanTilt.Entities
 
         public bool VerifySpeed()
         {
-            if ((int)EnumAngleType == 0)
+            if (EnumAngleType == EnumBaseAngleType.Horizontal)
             {
                 return SpeedHelper.HSpeedVerify(Speed);
             }
