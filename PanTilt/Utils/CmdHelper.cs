@@ -78,8 +78,7 @@ namespace PanTilt.Utils
             {
                 byte[] byte_array = new byte[index];
                 Array.Copy(duf, byte_array, index);
-                var duf2 = Encoding.UTF8.GetString(byte_array);
-                return duf2;
+                return Encoding.UTF8.GetString(byte_array);
 
             }
             return string.Empty;
@@ -191,8 +190,7 @@ namespace PanTilt.Utils
         public static DateTime ConvertIntDateTime(double d)
         {
             DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-            DateTime time = startTime.AddSeconds(d);
-            return time;
+            return startTime.AddSeconds(d);
         }
 
         /// <summary>
