@@ -35,7 +35,7 @@ namespace PanTilt.Utils
         /// </summary>
         public static byte SpeedConvert(double speed)
         {
-            return (byte)Math.Round(speed / (6 * 1.0) * 10);
+            return (byte)Math.Round(speed / 6.0 * 10);
         }
 
         /// <summary>
