@@ -53,12 +53,12 @@ namespace Cameras.RalsavelCameraLink
                 int align = 2;
                 // The value is read at the configured binning but tested at binning 1, so the
                 // round-down only happens when a start exists at binning 1.
-                inf.BandStart = inf.GetBandStart((int)inf.Binning) - inf.GetBandStart((int)inf.Binning) % align;
+                inf.BandStart = inf.GetBandStart(inf.Binning) - inf.GetBandStart(inf.Binning) % align;
             }
             if (Inf?.GetBandNumber(1) > 0)
             {
                 int align = 2;
-                Inf.BandNumber = Inf.GetBandNumber((int)Inf.Binning) - Inf.GetBandNumber((int)Inf.Binning) % align;
+                Inf.BandNumber = Inf.GetBandNumber(Inf.Binning) - Inf.GetBandNumber(Inf.Binning) % align;
             }
             this.inf = inf;
             this.senser = senser as RalsavelCameraLinkInfo;
@@ -502,7 +502,7 @@ namespace Cameras.RalsavelCameraLink
             // instead.
             gain = gain == -1 ? gainDefault : gain;
 
-            return new Gain((float)gainMax, (float)gainMin, (float)gain);
+            return new Gain(gainMax, gainMin, gain);
         }
         /// <summary>
         /// 设置增益值
