@@ -28,20 +28,20 @@ namespace Cameras.RalsavelCameraLink.Expands
             {
                 try
                 {
-                    IntPtr intPtr = RalsavelCameraCmd.CamL_Init(port, baudRate);
+                    IntPtr handle = RalsavelCameraCmd.CamL_Init(port, baudRate);
                     // Handles of 0 or 1 are treated as failures. If the wait has already expired,
                     // the handle is not kept, so a late open never becomes live after false was
                     // returned.
                     lock (gate)
                     {
-                        if (intPtr.ToInt64() > 1L && timeout > 0)
+                        if (handle.ToInt64() > 1L && timeout > 0)
                         {
-                            camera = intPtr;
+                            camera = handle;
                             return;
                         }
                     }
                     // Releases a rejected or late handle so the port is not left open.
-                    RalsavelCameraCmd.CamL_UnInit(intPtr);
+                    RalsavelCameraCmd.CamL_UnInit(handle);
                 }
                 catch
                 {
@@ -88,36 +88,33 @@ namespace Cameras.RalsavelCameraLink.Expands
             // Auto exposure is disabled before the fixed exposure time is written, so the explicit
             // time is not overridden.
             RalsavelCameraCmd.CamL_EnableAutoExposure(camera, enable: false);
-            int min;
-            int max;
-            int def;
-            RalsavelCameraCmd.CamL_GetExpoTimeRange(camera, out min, out max, out def);
+            RalsavelCameraCmd.CamL_GetExpoTimeRange(camera, out int min, out int max, out int def);
             RalsavelCameraCmd.CamL_SetExpoTime(camera, min);
         }
 
         public bool GetFpgaVersion(out string fpgaVer, out string fpgaDate)
         {
-            byte[] array = new byte[16];
-            byte[] array2 = new byte[16];
-            bool result = RalsavelCameraCmd.CamL_GetFpgaVersion(camera, array, array2);
-            fpgaVer = CmdHelper.Bytes2String(array);
-            fpgaDate = CmdHelper.Bytes2String(array2);
+            byte[] fpgaVerBytes = new byte[16];
+            byte[] fpgaDateBytes = new byte[16];
+            bool result = RalsavelCameraCmd.CamL_GetFpgaVersion(camera, fpgaVerBytes, fpgaDateBytes);
+            fpgaVer = CmdHelper.Bytes2String(fpgaVerBytes);
+            fpgaDate = CmdHelper.Bytes2String(fpgaDateBytes);
             return result;
         }
 
         public string GetPN()
         {
-            byte[] array = new byte[16];
-            RalsavelCameraCmd.CamL_GetPN(camera, array);
-            return CmdHelper.Bytes2String(array);
+            byte[] pnBytes = new byte[16];
+            RalsavelCameraCmd.CamL_GetPN(camera, pnBytes);
+            return CmdHelper.Bytes2String(pnBytes);
         }
 
         public string GetSN()
         {
             // 64-byte buffer. The native call must not write more than this.
-            byte[] array = new byte[64];
-            RalsavelCameraCmd.CamL_GetSN(camera, array);
-            return CmdHelper.Bytes2String(array);
+            byte[] snBytes = new byte[64];
+            RalsavelCameraCmd.CamL_GetSN(camera, snBytes);
+            return CmdHelper.Bytes2String(snBytes);
         }
 
         public void SetAutoExposure(bool enable)
