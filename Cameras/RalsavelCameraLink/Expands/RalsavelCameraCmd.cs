@@ -394,9 +394,9 @@ namespace Cameras.RalsavelCameraLink.Expands
         public static extern int CamL_GetCdsMode(IntPtr h);
 
         /// <summary>
-        /// Despite the parameter name, this takes an int mode, symmetric with CamL_GetCdsMode.
+        /// Takes an int mode, symmetric with CamL_GetCdsMode.
         /// </summary>
         [DllImport(dll)]
-        public static extern void CamL_SetCdsMode(IntPtr h, int bEnable);
+        public static extern void CamL_SetCdsMode(IntPtr h, int mode);
     }
 }
