@@ -84,9 +84,9 @@ namespace Cameras.Zenlano
             // The first two outputs of GetHeightMax are passed to SetVRoi as its two arguments, so
             // the vertical region starts from the full height range the device reports. The return
             // value of GetHeightMax is not checked here.
-            camera.GetHeightMax(out var max, out int min, out int _, out int _);
+            camera.GetHeightMax(out int top, out int height, out int _, out int _);
             Logger.WriteLog("1 GetHeightMax");
-            if (!camera.SetVRoi(max, min))
+            if (!camera.SetVRoi(top, height))
             {
                 throw new Exception(ResultErrorMessage(EnumResultErrorCode.CameraConnectFailed));
             }
@@ -254,13 +254,13 @@ namespace Cameras.Zenlano
 
         public override Gain GetGain()
         {
-            var state = camera.GetGain(out int color);
+            var state = camera.GetGain(out int gain);
             if (!state) throw new Exception(ResultErrorMessage(EnumResultErrorCode.GetParamFailed));
 
-            state = camera.GetGainRange(out int min, out int max);
+            state = camera.GetGainRange(out int max, out int min);
             if (!state) throw new Exception(ResultErrorMessage(EnumResultErrorCode.GetParamFailed));
 
-            return new Gain(min, max, color);
+            return new Gain(max, min, gain);
         }
 
         public override PixelFormat GetPixelFormat()
@@ -279,15 +279,15 @@ namespace Cameras.Zenlano
 
         public override Samples GetSamples()
         {
-            var state = camera.GetWidthMax(out int max, out int min, out int inc, out int off);
+            var state = camera.GetWidthMax(out int start, out int max, out int min, out int inc);
             if (!state) throw new Exception(ResultErrorMessage(EnumResultErrorCode.GetParamFailed));
 
             state = camera.GetWidth(out int value);
             if (!state) throw new Exception(ResultErrorMessage(EnumResultErrorCode.GetParamFailed));
 
-            // This passes off, min, inc and the current width, so max is left out. Negative SDK
+            // This passes inc, max, min and the current width, so start is left out. Negative SDK
             // values wrap around when cast to uint.
-            return new Samples((uint)off, (uint)min, (uint)inc, (uint)value);
+            return new Samples((uint)inc, (uint)max, (uint)min, (uint)value);
         }
 
         public override BandBinning GetBandBinning()
@@ -299,13 +299,13 @@ namespace Cameras.Zenlano
 
         public override Bands GetBands()
         {
-            var state = camera.GetHeightMax(out int max, out int min, out int inc, out int off);
+            var state = camera.GetHeightMax(out int start, out int max, out int min, out int inc);
             if (!state) throw new Exception(ResultErrorMessage(EnumResultErrorCode.GetParamFailed));
 
             state = camera.GetHeight(out int value);
             if (!state) throw new Exception(ResultErrorMessage(EnumResultErrorCode.GetParamFailed));
 
-            return new Bands((uint)off, (uint)min, (uint)inc, (uint)value);
+            return new Bands((uint)inc, (uint)max, (uint)min, (uint)value);
         }
 
         /// <summary>
@@ -318,25 +318,25 @@ namespace Cameras.Zenlano
             {
                 camera.GetRoiNum(out int num);
 
-                camera.GetHeightMax(out int max, out int min, out int inc, out int off);
-                // offAfter is used as the Max of each zone's Offset. A negative inc is treated as
+                camera.GetHeightMax(out int start, out int max, out int min, out int inc);
+                // offAfter is used as the Max of each zone's Offset. A negative min is treated as
                 // 0.
-                int offAfter = min - Math.Max(0, inc);
+                int offAfter = max - Math.Max(0, min);
 
                 for (int i = 0; i < num; i++)
                 {
                     camera.GetRoi(i, out bool enable, out int offset, out int size);
 
-                    // A zone that is disabled, or whose size equals min, is stored as disabled
-                    // with offset 0 and size min.
-                    if (enable && size != min)
+                    // A zone that is disabled, or whose size equals max, is stored as disabled
+                    // with offset 0 and size max.
+                    if (enable && size != max)
                     {
 
-                        this.zones.Add(new BandZone(i, enable, new Integer(offAfter, 0, off, offset), new Integer(min, inc, off, size)));
+                        this.zones.Add(new BandZone(i, enable, new Integer(offAfter, 0, inc, offset), new Integer(max, min, inc, size)));
                     }
                     else
                     {
-                        this.zones.Add(new BandZone(i, false, new Integer(offAfter, 0, off, 0), new Integer(min, inc, off, min)));
+                        this.zones.Add(new BandZone(i, false, new Integer(offAfter, 0, inc, 0), new Integer(max, min, inc, max)));
                     }
                 }
             }
@@ -452,7 +452,7 @@ namespace Cameras.Zenlano
         public override bool SetTriggerMode(EnumTriggerMode triggerMode)
         {
             // Any nonzero enum value turns the trigger on.
-            var state = camera.SetTriggerEnable((uint)triggerMode != 0);
+            var state = camera.SetTriggerEnable(triggerMode != EnumTriggerMode.Off);
             if (state && SyncParamChanged)
             {
                 this.ParamChanged?.Invoke(new[] { EnumParamType.TriggerMode });
