@@ -149,13 +149,13 @@ namespace Cameras.Zenlano.Expands
 
             return ret;
         }
-        public bool GetWidthMax(out int x, out int widthMax, out int widthMin, out int heightInc)
+        public bool GetWidthMax(out int x, out int widthMax, out int widthMin, out int widthInc)
         {
             x = 0;
             // The minimum of 4 and the step of 2 are fixed here, not read from the camera.
             widthMin = 4;
             widthMax = ZenlanoCamSdk.ZenlanoCam_ReturnMaxWidth();
-            heightInc = 2;
+            widthInc = 2;
             return true;
         }
         /// <summary>
