@@ -133,21 +133,14 @@ namespace Cameras.Zenlano.Expands
         /// </summary>
         public bool GetWidth(out int width)
         {
-            bool ret = GetHRoi(out _, out width);
-
-
-
-
-            return ret;
+            return GetHRoi(out _, out width);
         }
         /// <summary>
         /// Height is the current band ROI length in binned rows.
         /// </summary>
         public bool GetHeight(out int height)
         {
-            bool ret = GetVRoi(out _, out height);
-
-            return ret;
+            return GetVRoi(out _, out height);
         }
         public bool GetWidthMax(out int x, out int widthMax, out int widthMin, out int widthInc)
         {
@@ -197,9 +190,7 @@ namespace Cameras.Zenlano.Expands
         }
         public bool SetFps(float fps)
         {
-            bool ret = ZenlanoCamSdk.ZenlanoCam_SendFps(fps);
-
-            return ret;
+            return ZenlanoCamSdk.ZenlanoCam_SendFps(fps);
         }
         /// <summary>
         /// The upper limit is the smaller of the driver maximum and what the current exposure
@@ -258,8 +249,7 @@ namespace Cameras.Zenlano.Expands
         public bool GetExposureTime(out float exposureTime)
         {
             exposureTime = 0;
-            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnExposureInf(ref exposureTime);
-            return ret;
+            return ZenlanoCamSdk.ZenlanoCam_ReturnExposureInf(ref exposureTime);
         }
 
         /// <summary>
@@ -288,9 +278,7 @@ namespace Cameras.Zenlano.Expands
             // The maximum is a fixed constant; only the minimum comes from the driver.
             max = 9999999;                //单位us
             min = 0;                    //单位us
-            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnMinExposureInf(ref min);
-
-            return ret;
+            return ZenlanoCamSdk.ZenlanoCam_ReturnMinExposureInf(ref min);
         }
         #endregion
 
@@ -362,9 +350,7 @@ namespace Cameras.Zenlano.Expands
 
         public bool SetGain(int gain)
         {
-            bool ret = ZenlanoCamSdk.ZenlanoCam_SendGain((uint)gain);
-
-            return ret;
+            return ZenlanoCamSdk.ZenlanoCam_SendGain((uint)gain);
         }
         public bool GetGainRange(out int max, out int min)
         {
@@ -670,8 +656,7 @@ namespace Cameras.Zenlano.Expands
                     return false;
             }
 
-            bool ret = ZenlanoCamSdk.ZenlanoCam_SendTriggerPolarity(polarity);
-            return ret;
+            return ZenlanoCamSdk.ZenlanoCam_SendTriggerPolarity(polarity);
         }
 
 
@@ -680,8 +665,7 @@ namespace Cameras.Zenlano.Expands
         {
 
             // Inverted to match the driver, where true turns external trigger off.
-            bool ret = ZenlanoCamSdk.ZenlanoCam_SendTrigger(!enable);   //default true 代表关闭外触发
-            return ret;
+            return ZenlanoCamSdk.ZenlanoCam_SendTrigger(!enable);   //default true 代表关闭外触发
         }
         #endregion
 
@@ -907,8 +891,7 @@ namespace Cameras.Zenlano.Expands
         public bool SetSampleDirection(EnumDirection direction)
         {
             bool enable = direction == EnumDirection.Reverse;
-            bool ok = ZenlanoCamSdk.ZenlanoCam_SendHFlip(enable);
-            return ok;
+            return ZenlanoCamSdk.ZenlanoCam_SendHFlip(enable);
         }
 
         public bool GetBandDirection(out EnumDirection direction)
@@ -922,8 +905,7 @@ namespace Cameras.Zenlano.Expands
         public bool SetBandDirection(EnumDirection direction)
         {
             bool enable = direction == EnumDirection.Reverse;
-            bool ok = ZenlanoCamSdk.ZenlanoCam_SendVFlip(enable);
-            return ok;
+            return ZenlanoCamSdk.ZenlanoCam_SendVFlip(enable);
         }
     }
 }
