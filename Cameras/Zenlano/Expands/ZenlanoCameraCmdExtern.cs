@@ -198,12 +198,12 @@ namespace Cameras.Zenlano.Expands
         /// </summary>
         public bool GetFpsRange(out float max, out float min)
         {
-            float getExposureTime = 0;
+            float exposureTime = 0;
 
             // If the exposure read fails or returns 0, the division yields infinity and Math.Min
             // leaves the driver maximum in place.
-            ZenlanoCamSdk.ZenlanoCam_ReturnExposureInf(ref getExposureTime);
-            var exposureMaxFps = 1000000 / getExposureTime;
+            ZenlanoCamSdk.ZenlanoCam_ReturnExposureInf(ref exposureTime);
+            var exposureMaxFps = 1000000 / exposureTime;
 
             min = 0;
             max = 0;
@@ -231,13 +231,13 @@ namespace Cameras.Zenlano.Expands
         #region 其他
         public bool GetCamSN(out string sn)
         {
-            uint serialNum1 = 0;
+            uint serialNum = 0;
 
-            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnCamSN(ref serialNum1);
+            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnCamSN(ref serialNum);
 
             // The serial is shown as hex with leading zeros removed; a serial of 0 gives an empty
             // string.
-            sn = serialNum1.ToString("X").TrimStart('0');
+            sn = serialNum.ToString("X").TrimStart('0');
             return ret;
 
         }
@@ -259,12 +259,12 @@ namespace Cameras.Zenlano.Expands
         public bool SetExposureTime(float exposureTime)
         {
 
-            float getFps = 0;
-            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnFpsInf(ref getFps);
+            float currentFps = 0;
+            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnFpsInf(ref currentFps);
             // An exposure of 0 gives infinity here, which is never below the current rate, so the
             // frame rate is left as it is.
             var exposureFps = 1000000 / exposureTime;
-            if (exposureFps < getFps)
+            if (exposureFps < currentFps)
             {
                 ret = ret && ZenlanoCamSdk.ZenlanoCam_SendFps(exposureFps);
             }
@@ -338,13 +338,13 @@ namespace Cameras.Zenlano.Expands
         public bool GetGain(out int gain)
         {
             gain = 0;
-            uint gain1 = 0;
-            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnGainInf(ref gain1);
+            uint driverGain = 0;
+            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnGainInf(ref driverGain);
             if (!ret)
             {
                 return false;
             }
-            gain = (int)gain1;
+            gain = (int)driverGain;
             return true;
         }
 
@@ -356,20 +356,20 @@ namespace Cameras.Zenlano.Expands
         {
             max = 0;
             min = 0;
-            uint max1 = 0;
-            uint min1 = 0;
-            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnMaxGainInf(ref max1);
+            uint driverMax = 0;
+            uint driverMin = 0;
+            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnMaxGainInf(ref driverMax);
             if (!ret)
             {
                 return false;
             }
-            ret = ZenlanoCamSdk.ZenlanoCam_ReturnMinGainInf(ref min1);
+            ret = ZenlanoCamSdk.ZenlanoCam_ReturnMinGainInf(ref driverMin);
             if (!ret)
             {
                 return false;
             }
-            max = (int)max1;
-            min = (int)min1;
+            max = (int)driverMax;
+            min = (int)driverMin;
             return true;
         }
 
@@ -607,8 +607,8 @@ namespace Cameras.Zenlano.Expands
         public void GetTriggerActivation(out EnumTriggerActivation activation)
         {
             // Codes 1 to 4 match the ones SetTriggerActivation sends; any other code throws.
-            var Trigger = ZenlanoCamSdk.ZenlanoCam_ReturnTriggerPolarity();
-            switch (Trigger)
+            var polarity = ZenlanoCamSdk.ZenlanoCam_ReturnTriggerPolarity();
+            switch (polarity)
             {
                 case 1:
                     activation = EnumTriggerActivation.LevelLow;
@@ -748,9 +748,9 @@ namespace Cameras.Zenlano.Expands
         /// </summary>
         public bool GetSampleBinning(out EnumBinning binning)
         {
-            uint binMode = 0;
-            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnBinningHSizeInf(ref binMode);
-            switch (binMode)
+            uint step = 0;
+            bool ret = ZenlanoCamSdk.ZenlanoCam_ReturnBinningHSizeInf(ref step);
+            switch (step)
             {
                 case 1:
                     binning = EnumBinning.One;
@@ -876,8 +876,8 @@ namespace Cameras.Zenlano.Expands
         public bool SetExposureMode(EnumExposureMode exposureMode)
         {
             // Every mode other than Timed turns AGC on.
-            bool ok = exposureMode != EnumExposureMode.Timed;
-            return ZenlanoCamSdk.ZenlanoCam_SendAgc(ok);
+            bool enable = exposureMode != EnumExposureMode.Timed;
+            return ZenlanoCamSdk.ZenlanoCam_SendAgc(enable);
         }
 
         public bool GetSampleDirection(out EnumDirection direction)
