@@ -768,7 +768,6 @@ namespace Cameras.Zenlano.Expands
                 default:
                     binning = EnumBinning.One;
                     SampleBinning = 1;
-                    SampleBinning = 1;
                     break;
             }
             return ret;
@@ -794,8 +793,7 @@ namespace Cameras.Zenlano.Expands
                 default:
                     break;
             }
-            bool ret = false;
-            ret = ZenlanoCamSdk.ZenlanoCam_SendBinningHSize(bin);
+            bool ret = ZenlanoCamSdk.ZenlanoCam_SendBinningHSize(bin);
             if (ret)
             {
                 // The cached factor is updated only when the driver accepts the value, so ROI
@@ -825,9 +823,7 @@ namespace Cameras.Zenlano.Expands
                     break;
             }
 
-            bool ret = false;
-
-            ret = ZenlanoCamSdk.ZenlanoCam_SendBinningVSize(bin);
+            bool ret = ZenlanoCamSdk.ZenlanoCam_SendBinningVSize(bin);
             if (ret)
             {
                 BandBinning = (int)bin;
